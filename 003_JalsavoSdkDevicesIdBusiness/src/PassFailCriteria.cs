@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace Jalsavo.Sdk.Devices.Id.Business
+{
+    [Serializable]
+    public class PassFailCriteria
+    {
+        public enum Signs
+        {
+            GreaterThan,
+            LessThan,
+            Disabled
+        }
+
+        public double Value;
+        public Signs Sign;
+    }
+}

@@ -1,0 +1,41 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Jalsavo.ElementsHub.Base.Aspects;
+
+namespace Jalsavo.ElementsHub.Endpoints.Logs;
+
+/// <summary>
+/// Controller endpoint to download the logs
+/// </summary>
+[ApiController]
+[ApiVersion("1.0")]
+[Tags("Logs")]
+[Route("v{version:apiVersion}")]
+public class LogsV1Controller : ControllerBase
+{
+    /// <summary>
+    /// Downloads the debug file
+    /// </summary>
+    [Route("logs")]
+    [HttpGet]
+    [Log]
+    public IActionResult GetLogs()
+    {
+        // Get the log file path from RLog
+        var logFilePath = Jalsavo.SeltaVex.Logger.RLog.LogFilename;
+
+        IActionResult result;
+        if (string.IsNullOrEmpty(logFilePath) || !System.IO.File.Exists(logFilePath))
+        {
+            result = NotFound("Log file not found.");
+        }
+        else
+        {
+            // Return the log file as a download
+            var fileStream = new System.IO.FileStream(logFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+            result = File(fileStream, "text/plain", System.IO.Path.GetFileName(logFilePath), enableRangeProcessing: true);
+        }
+
+        return result;
+    }
+}

@@ -1,0 +1,17 @@
+using System.Text;
+using Serilog.Sinks.File;
+
+namespace Jalsavo.SeltaVex.Logger;
+
+public class LogFileLifecycleHook : FileLifecycleHooks
+{
+    public override Stream OnFileOpened(Stream underlyingStream,
+        Encoding encoding)
+    {
+        var appModified = !string.IsNullOrEmpty(RLog.LogFilename);
+        RLog.LogFilename = (underlyingStream as FileStream)?.Name;
+        if (appModified) RLog.Info("Log filename: " + RLog.LogFilename);
+
+        return base.OnFileOpened(underlyingStream, encoding);
+    }
+}

@@ -1,0 +1,33 @@
+using Jalsavo.SeltaVex.Helpers;
+using Jalsavo.SeltaVex.Services.SystemCheck.Entities;
+
+namespace Jalsavo.SeltaVex.Services.SystemCheck.CheckRepository.ConcreteTests;
+
+public class MinimumMemoryCheck : BaseSystemCheck
+{
+    public override string Name => "MinimumMemoryCheck";
+
+    public override Task<bool> Initialize()
+    {
+        return Task.FromResult(true);
+    }
+
+    public override Task<(SystemCheckStatus, string)> Run()
+    {
+        var available = SystemHelper.GetRamInfoWindows();
+        // Threshold in GiB, default 2. Parsed with the current culture, so "2.5" may read
+        // differently per locale; non-numeric text throws.
+        var required = Convert.ToDouble(Options?.Options.FirstOrDefault().Value ?? "2");
+        var passed = available >= required;
+        var details =
+            $"{(passed ? PassedSymbol : FailedSymbol)} Available: {available:F1} GiB, Required: {required:F1} GiB";
+
+        var status = passed
+            ? SystemCheckStatus.Passed
+            : Options?.ErrorIsWarning == true
+                ? SystemCheckStatus.Warning
+                : SystemCheckStatus.Failed;
+
+        return Task.FromResult((status, details));
+    }
+}
