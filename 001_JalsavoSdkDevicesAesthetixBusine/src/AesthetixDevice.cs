@@ -27,11 +27,11 @@ using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Aesthetix.Business.DTOs;
 using Jalsavo.Sdk.Devices.Aesthetix.Kernel.Models.Converters;
-using Jalsavo.Sdk.Devices.Aesthetix.Kernel.Models.Entities;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.Sdk.Devices.Aesthetix.Business.Errors;
 using Jalsavo.Sdk.Devices.Aesthetix.Business.Helpers;
 using JsonSerializer = Newtonsoft.Json.JsonSerializer;
+using StringHelpers = Jalsavo.DataVault.Entities.Base.Helpers.StringHelpers;
 
 namespace Jalsavo.Sdk.Devices.Aesthetix.Business;
 
@@ -195,7 +195,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
             if (!success)
             {
-                var e = new DeviceCalibrationException(AesthetixErrorCodes.E29CalibrationTimeout, $"The calibration failed due to a timeout after {60_000} ms.", ExceptionCategory.Hardware);
+                var e = new DeviceCalibrationException(AesthetixErrorCodes.E29CalibrationTimeout, $"The calibration failed due to a timeout after {60_000} ms.", ExceptionCategory.HardwareError);
                 RLog.Error("Calibration timeout E29 occurred. Disconnecting from the device...");
                 NotifyDeviceDisconnected();
                 throw e;
@@ -307,10 +307,10 @@ public sealed class AesthetixDevice : ConnectedDevice
         switch (commandKey)
         {
             case "updateCalibrationValues":
-                var glossCalTargetParam = paramList?.FirstOrDefault(p => p.Key == "gloss")?.Value;
-                var visualContrastParam = paramList?.FirstOrDefault(p => p.Key == "visualContrast")?.Value;
+                var glossCalTargetParam = paramList?.FirstOrDefault(p => p.Key == "glossCalibrationTarget")?.Value;
+                var visualContrastParam = paramList?.FirstOrDefault(p => p.Key == "visualContrastCalibrationTarget")?.Value;
                 var radianceFactorParam = paramList?.FirstOrDefault(p => p.Key == "radianceFactor")?.Value;
-                var heightParam = paramList?.FirstOrDefault(p => p.Key == "height")?.Value;
+                var heightParam = paramList?.FirstOrDefault(p => p.Key == "heightCalibrationTarget")?.Value;
 
                 // Each target keeps its current value when its parameter is missing, null or
                 // unparseable. Strings are parsed with the current culture.
@@ -618,7 +618,7 @@ public sealed class AesthetixDevice : ConnectedDevice
         if (metricGroupKeys == null || metricGroupKeys.Length == 0)
         {
             throw new DeviceMeasureException(AesthetixErrorCodes.E27NoMetricGroupKeySpecified,
-                "No metric group key has been specified.", ExceptionCategory.InvalidInput);
+                "No metric group key has been specified.", ExceptionCategory.InvalidRequestData);
         }
 
         RLog.Info("Taking a measurement with the following metric IDs: {keys}",
@@ -644,7 +644,7 @@ public sealed class AesthetixDevice : ConnectedDevice
             // a communication error, which is rethrown below.
             if (!SpinWait.SpinUntil(() => KernelCommunications.MeasurementReceived || communicationException != null, 60_000))
             {
-                var e = new DeviceMeasureException(AesthetixErrorCodes.E39MeasurementTimeout, $"The measurement failed due to a timeout after {60_000} ms.", ExceptionCategory.Hardware);
+                var e = new DeviceMeasureException(AesthetixErrorCodes.E39MeasurementTimeout, $"The measurement failed due to a timeout after {60_000} ms.", ExceptionCategory.HardwareError);
                 RLog.Error("Measurement timeout E39 occurred. Disconnecting from the device...");
                 NotifyDeviceDisconnected();
                 throw e;
@@ -656,7 +656,7 @@ public sealed class AesthetixDevice : ConnectedDevice
             if (KernelCommunications.LastAesthetixResult == null)
             {
                 throw new DeviceMeasureException(AesthetixErrorCodes.E40DeviceReturnedEmptyResult,
-                    $"The instrument returned an empty result. This probably means that device communication is not working. Please check all cables and connections and retry the process.", ExceptionCategory.Hardware);
+                    $"The instrument returned an empty result. This probably means that device communication is not working. Please check all cables and connections and retry the process.", ExceptionCategory.HardwareError);
             }
 
             // Errors are only logged unless one of them carries error code 4; any other error
@@ -839,24 +839,24 @@ public sealed class AesthetixDevice : ConnectedDevice
     /// <param name="quality">The image quality (0 is worst, 1 is best).</param>
     /// <returns>The image bytes and the mime type as a tuple.</returns>
     /// <exception cref="DeviceImageException"></exception>
-    public override Task<(byte[] image, string mimeType)> GetImage(string sourceKeyRaw, double? exposureTimeMilliseconds, double? quality = 1)
+    public override Task<(byte[], string)> GetImage(string sourceKeyRaw, double? exposureTimeMilliseconds, double? quality = 1)
     {
         throw new DeviceImageException(AesthetixErrorCodes.E35AesthetixImageStreamRequired, "The get-image method is deprecated for Aesthetix devices. Please use the image-stream functionality instead.", ExceptionCategory.NotSupported);
     }
 
-    public override Task<(byte[] image, string mimeType)> GetImageStreamSnapshot(string sourceKey)
+    public override Task<(byte[], string)> GetImageStreamSnapshot(string sourceKey)
     {
         // Check if this is aesthetix-inline device
         if (DeviceClass == "aesthetix-inline")
         {
-            throw new DeviceImageException(AesthetixErrorCodes.E34ImagesNotSupported, "Images are not supported for the Aesthetix Inline device.", ExceptionCategory.InvalidState);
+            throw new DeviceImageException(AesthetixErrorCodes.E34ImagesNotSupported, "Images are not supported for the Aesthetix Inline device.", ExceptionCategory.NotAllowed);
         }
 
         // Check if live view is active and images are being streamed
         if (!KernelCommunications.IsLiveViewActive ||
             !sourceKey.Equals(_storedSourceKey, StringComparison.InvariantCultureIgnoreCase))
         {
-            throw new DeviceImageException(AesthetixErrorCodes.E36ImageStreamNotActive, $"Image stream for source '{sourceKey}' is not active. Start the stream first using the start stream functionality.", ExceptionCategory.InvalidState);
+            throw new DeviceImageException(AesthetixErrorCodes.E36ImageStreamNotActive, $"Image stream for source '{sourceKey}' is not active. Start the stream first using the start stream functionality.", ExceptionCategory.NotAllowed);
         }
 
         // Check hardware connection; if image does not update, disconnect device
@@ -977,17 +977,17 @@ public sealed class AesthetixDevice : ConnectedDevice
     /// </returns>
     /// <exception cref="DeviceImageException">Thrown when live view/streaming is not active for the specified source.</exception>
     /// <exception cref="DeviceCommunicationException">Thrown when the device hardware is not reachable.</exception>
-    public override async IAsyncEnumerable<(byte[] image, string mimeType, DateTimeOffset timestamp)> StreamImages(string sourceKey, [EnumeratorCancellation] CancellationToken cancellationToken)
+    public override async IAsyncEnumerable<(byte[], string, DateTimeOffset)> StreamImages(string sourceKey, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         // Check if this is aesthetix-inline device
         if (DeviceClass == "aesthetix-inline")
         {
-            throw new DeviceImageException(AesthetixErrorCodes.E34ImagesNotSupported, "Images are not supported for the Aesthetix Inline device.", ExceptionCategory.InvalidState);
+            throw new DeviceImageException(AesthetixErrorCodes.E34ImagesNotSupported, "Images are not supported for the Aesthetix Inline device.", ExceptionCategory.NotAllowed);
         }
 
         if (!KernelCommunications.IsLiveViewActive || !sourceKey.Equals(_storedSourceKey, StringComparison.InvariantCultureIgnoreCase))
         {
-            throw new DeviceImageException(AesthetixErrorCodes.E36ImageStreamNotActive, $"Image stream for source '{sourceKey}' is not active. Start the stream first using StartImageStream().", ExceptionCategory.InvalidState);
+            throw new DeviceImageException(AesthetixErrorCodes.E36ImageStreamNotActive, $"Image stream for source '{sourceKey}' is not active. Start the stream first using StartImageStream().", ExceptionCategory.NotAllowed);
         }
 
         while (!cancellationToken.IsCancellationRequested)

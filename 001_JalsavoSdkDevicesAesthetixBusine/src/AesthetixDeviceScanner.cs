@@ -63,7 +63,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
             {
                 ScanTerminated?.Invoke(this, EventArgs.Empty);
                 throw new DeviceScanException(AesthetixErrorCodes.E13UnableToStartMultipleKernelScans, 
-                    "Multiple instances of Aesthetix scans are not allowed.");
+                    "Multiple instances of Aesthetix scans are not allowed.", ExceptionCategory.TechnicalIssue);
             }
 
             // A device left from an earlier scan is reported lost before the list is cleared, so
@@ -106,7 +106,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
             catch(Exception ex)
             {
                 throw new DeviceScanException(AesthetixErrorCodes.E14ErrorWhileStoppingTheScan,
-                    "Unable to stop the device scan properly.", ex);
+                    "Unable to stop the device scan properly.", ex, ExceptionCategory.TechnicalIssue);
             }
             finally
             {

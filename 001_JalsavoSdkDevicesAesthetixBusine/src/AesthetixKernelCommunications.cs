@@ -1,4 +1,3 @@
-using System.Buffers.Binary;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -13,9 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
-using Jalsavo.SeltaVex.Enums;
-using Jalsavo.SeltaVex.Events;
-using Jalsavo.SeltaVex.Extensions;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Ioc;
@@ -126,10 +122,8 @@ public partial class AesthetixKernelCommunications
     private async Task LifecycleShutdown(object sender, EventArgs e)
     {
         await StopCommunications(true);
-        // SpinUntil is also satisfied at once when KernelProcess is null, because null == true is
-        // false, the condition never holds, and the full 20 s timeout runs; Kill on a null process
-        // is skipped by the null-conditional call.
-        if (!SpinWait.SpinUntil(() => KernelProcess?.HasExited == true, 20000))
+        // With no kernel process there is nothing to wait for.
+        if (!SpinWait.SpinUntil(() => KernelProcess?.HasExited != false, 20000))
         {
             KernelProcess?.Kill();
         }
@@ -268,6 +262,8 @@ public partial class AesthetixKernelCommunications
         KernelStarting?.Invoke(this, EventArgs.Empty);
         try
         {
+            KernelMainSocketErrorStatus = null;
+            KernelImageSocketErrorStatus = null;
             RLog.Info(
                 $"Starting Aesthetix kernel communication. IP: {KernelAddress}, main port: {KernelMainPort}, image port: {_kernelImagePort}...");
             var mainEndPoint = new IPEndPoint(IPAddress.Parse(KernelAddress), KernelMainPort);
@@ -735,15 +731,13 @@ public partial class AesthetixKernelCommunications
                             var recv = 0;
                             Data = new StateObject(dataLength);
                             // Reads until the announced length is filled, because one receive may
-                            // return fewer bytes. Each wait is at most 3 s, but the loop only
-                            // breaks when the earlier one-byte wait failed, so it depends on
-                            // EndReceive blocking until data arrives.
+                            // return fewer bytes. Each wait is at most 3 s; a wait that runs out
+                            // ends the read.
                             while (recv < dataLength)
                             {
                                 var ret = socket.BeginReceive(Data.SBuffer, recv, dataLength - recv,
                                     SocketFlags.None, null, Data);
-                                ret.AsyncWaitHandle.WaitOne(3000, true);
-                                if (received == false)
+                                if (ret.AsyncWaitHandle.WaitOne(3000, true) == false)
                                 {
                                     break;
                                 }
@@ -1390,7 +1384,7 @@ public partial class AesthetixKernelCommunications
         }
         finally
         {
-            await reader.DisposeAsync();
+            ((IDisposable)reader).Dispose();
         }
     }
 
@@ -2495,8 +2489,8 @@ public partial class AesthetixKernelCommunications
         string? halconRoot = null;
 
         // The first subfolder of lib that contains an "h-id" file is used as the HALCON root.
-        // Folder order comes from Directory.GetDirectories.
-        foreach (var dir in Directory.GetDirectories(libPath))
+        // Folder order comes from Directory.GetDirectories; without a lib folder there is none.
+        foreach (var dir in Directory.Exists(libPath) ? Directory.GetDirectories(libPath) : [])
         {
             if (File.Exists(Path.Combine(dir, "h-id")))
             {
@@ -3194,6 +3188,10 @@ public partial class AesthetixKernelCommunications
         SERIAL_NUMBER = 194, //Not used
 
         UPDATE = 195, //Not used
+
+        LED_ON = 196, //Hardware subtype: switches the LED named in the data on
+
+        LED_OFF = 197, //Hardware subtype: switches the LED named in the data off
 
         // Specific values, to describe algoSetting results for wavefront calculations
         SPARKLE = 1000, //Not used

@@ -1,10 +1,23 @@
 namespace Jalsavo.Sdk.Devices.Id.Business
 {
     /// <summary>
-    /// The single member has value 0, which is also the default of this enum.
+    /// Error codes of the IdInline device; the number in each name is the code reported.
     /// </summary>
     public enum ErrorCodes
     {
-        E24UnableToCaptureFrameAfterRetries
+        /// <summary> A tare was asked for without a device configuration. </summary>
+        E21NoDeviceSelected,
+
+        /// <summary> A measurement was asked for on a device configuration without ROI locations. </summary>
+        E22NoRoiLocationsSet,
+
+        /// <summary> A calculation step found the buffers of an earlier step missing. </summary>
+        E23MeasurementDataMissing,
+
+        /// <summary> No camera frame came after several retries. </summary>
+        E24UnableToCaptureFrameAfterRetries,
+
+        /// <summary> Alignment found no edge in an ID ROI. </summary>
+        E25NoEdgeFound
     }
 }

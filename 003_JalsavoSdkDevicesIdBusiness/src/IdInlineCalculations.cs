@@ -160,9 +160,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     {
                         IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount] = new int[(int)currentDevice.MeasurementAreaSizeData[2] * (int)currentDevice.MeasurementAreaSizeData[3]];
 
-                        for (var k = (int)currentDevice.MeasurementAreaSizeData[1]; k < (int)currentDevice.MeasurementAreaSizeData[3]; k++)
+                        for (var k = (int)currentDevice.MeasurementAreaSizeData[1]; k < ((int)currentDevice.MeasurementAreaSizeData[1] + (int)currentDevice.MeasurementAreaSizeData[3]); k++)
                         {
-                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + (int)currentDevice.MeasurementAreaSizeData[0], IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount], (int)currentDevice.MeasurementAreaSizeData[2] * n, (int)currentDevice.MeasurementAreaSizeData[3]);
+                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + (int)currentDevice.MeasurementAreaSizeData[0], IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount], (int)currentDevice.MeasurementAreaSizeData[2] * n, (int)currentDevice.MeasurementAreaSizeData[2]);
                             n++;
                         }
                     }
@@ -532,12 +532,12 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiTransmissionTareData);
             if (IdInlineProcessing.RoiTransmittancePercentages == null)
             {
-                throw new DeviceMeasureException($"CalculateTransmissionPercentages: {nameof(IdInlineProcessing.RoiTransmittancePercentages)} is null", ExceptionCategory.Measurement);
+                throw new DeviceMeasureException(ErrorCodes.E23MeasurementDataMissing, $"CalculateTransmissionPercentages: {nameof(IdInlineProcessing.RoiTransmittancePercentages)} is null", ExceptionCategory.Measurement);
             }
 
             if (IdInlineProcessing.RoiTransmittanceMeasurementData == null)
             {
-                throw new DeviceMeasureException($"CalculateTransmissionPercentages: {nameof(IdInlineProcessing.RoiTransmittanceMeasurementData)} is null", ExceptionCategory.Measurement);
+                throw new DeviceMeasureException(ErrorCodes.E23MeasurementDataMissing, $"CalculateTransmissionPercentages: {nameof(IdInlineProcessing.RoiTransmittanceMeasurementData)} is null", ExceptionCategory.Measurement);
             }
 
             IdInlineProcessing.RoiTransmittancePercentages[imageCount] = new double[IdInlineProcessing.NumberOfTransRois];

@@ -6,11 +6,9 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Jalsavo.Sdk.Devices.Id.Business.Converters;
 using Jalsavo.Sdk.Devices.Business.Errors;
-using Jalsavo.Sdk.Devices.Business;
 using Stemmer.Cvb;
 using Stemmer.Cvb.Driver;
 using Stemmer.Cvb.GenApi;
-using Stemmer.Cvb.Utilities;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Timers;
@@ -59,6 +57,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         {
             try
             {
+                DeviceList.Clear();
                 foreach (DiscoveryInformation device in DeviceFactory.Discover())
                 {
                     var filterValue = device[Stemmer.Cvb.Driver.DiscoveryProperties.DeviceUsedDriverType];

@@ -40,7 +40,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             // Reject the call up front, before the background task touches any shared buffers.
             if (currentDevice == null)
             {
-                throw new DeviceMeasureException("No device has been selected. Please select a device before taring the instrument.", ExceptionCategory.Validation);
+                throw new DeviceMeasureException(ErrorCodes.E21NoDeviceSelected, "No device has been selected. Please select a device before taring the instrument.", ExceptionCategory.Validation);
             }
 
             await Task.Run(async () =>
@@ -211,7 +211,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             // first.
             if (device.RoiLocations == null)
             {
-                throw new DeviceMeasureException("No ROI locations have been set for this device. Please set the ROI locations before taking a measurement.", ExceptionCategory.Validation);
+                throw new DeviceMeasureException(ErrorCodes.E22NoRoiLocationsSet, "No ROI locations have been set for this device. Please set the ROI locations before taking a measurement.", ExceptionCategory.Validation);
             }
 
             var measurementComponent = new MeasurementComponent

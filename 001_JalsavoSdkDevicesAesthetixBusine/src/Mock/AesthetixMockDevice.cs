@@ -52,7 +52,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Mock
             await Task.Delay(2000);
         }
 
-        public override Task<(byte[] Image, string MimeType)> GetImage(string sourceKey, double? exposureTimeMilliseconds, double? quality = 1.0)
+        public override Task<(byte[], string)> GetImage(string sourceKey, double? exposureTimeMilliseconds, double? quality = 1.0)
         {
                 // Draws a 2592x1944 image of random 216 px colour tiles with the source key
                 // centred on top. Both sides divide evenly by 216, giving a 12x9 grid with no
@@ -120,12 +120,12 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Mock
         /// Snapshots are full-size images produced with no exposure time. Stream configuration is
         /// never stored, so scale factor and mime type have no effect here.
         /// </summary>
-        public override Task<(byte[] Image, string MimeType)> GetImageStreamSnapshot(string sourceKey)
+        public override Task<(byte[], string)> GetImageStreamSnapshot(string sourceKey)
         {
             return GetImage(sourceKey, null);
         }
 
-        public override async IAsyncEnumerable<(byte[] ImageBytes, string? MimeType, DateTimeOffset grabTime)> StreamImages(string sourceKey,
+        public override async IAsyncEnumerable<(byte[], string, DateTimeOffset)> StreamImages(string sourceKey,
             [EnumeratorCancellation] CancellationToken cancellationToken)
         {
             // Yields a frame about every 100 ms plus the time spent drawing and encoding it.
@@ -158,7 +158,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Mock
             if (metricGroupKeys == null || metricGroupKeys.Length == 0)
             {
                 throw new DeviceMeasureException(AesthetixErrorCodes.E27NoMetricGroupKeySpecified,
-                    $"No metric group key has been specified.");
+                    $"No metric group key has been specified.", ExceptionCategory.InvalidRequestData);
             }
 
             RLog.Info("Taking a measurement with the following metric IDs: {keys}", string.Join(", ", metricIds.Select(m => m.ToString())));
@@ -168,7 +168,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Mock
             var filePath = Path.Combine(lifecycle.ServiceSettings.DevicesDataDirectory, "aesthetix-mock.rae");
 
             if (!File.Exists(filePath))
-                throw new DeviceScanException(AesthetixErrorCodes.E20UnableToFindMockFile, $"Mock file \"{filePath}\" not found", ExceptionCategory.InvalidUserInput);
+                throw new DeviceScanException(AesthetixErrorCodes.E20UnableToFindMockFile, $"Mock file \"{filePath}\" not found", ExceptionCategory.InvalidRequestData);
 
             var raeImporter = new RaeFileImporter();
             var bytes = await File.ReadAllBytesAsync(filePath);

@@ -67,8 +67,8 @@ public class AesthetixMockDeviceScanner(ILifecycle lifecycle) : DeviceScanner
         }
         catch (Exception e)
         {
-            throw new DeviceScanException(AesthetixErrorCodes.E14ErrorWhileStoppingTheScan.ToString(),
-                "Unable to stop the device scan properly.", e);
+            throw new DeviceScanException(AesthetixErrorCodes.E14ErrorWhileStoppingTheScan,
+                "Unable to stop the device scan properly.", e, ExceptionCategory.TechnicalIssue);
         }
         finally
         {

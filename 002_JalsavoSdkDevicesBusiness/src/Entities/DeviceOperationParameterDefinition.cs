@@ -50,4 +50,20 @@ public enum DeviceOperationParameterTypes
     /// Array of enum string values.
     /// </summary>
     EnumArray,
+    /// <summary>
+    /// Float (floating point) value.
+    /// </summary>
+    Float,
+    /// <summary>
+    /// List of float values.
+    /// </summary>
+    FloatList,
+    /// <summary>
+    /// List of string values.
+    /// </summary>
+    StringList,
+    /// <summary>
+    /// Bool value.
+    /// </summary>
+    Bool,
 }

@@ -6,6 +6,11 @@ namespace Jalsavo.Sdk.Devices.Business.Errors
     /// </summary>
     public class DeviceMeasureException : DeviceException
     {
+        /// <summary>
+        /// Carries only a message and no error code, as ExceptionHelper.ThrowIfNull creates it.
+        /// </summary>
+        public DeviceMeasureException(string message) : base(string.Empty, message, ExceptionCategory.Measurement) { }
+
         public DeviceMeasureException(string errorCode, ExceptionCategory category) : base(errorCode, category) { }
 
         public DeviceMeasureException(string errorCode, string message, ExceptionCategory category) : base(errorCode, message, category) { }

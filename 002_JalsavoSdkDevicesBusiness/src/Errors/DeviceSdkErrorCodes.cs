@@ -49,4 +49,9 @@ public enum DeviceSdkErrorCodes
     /// Raised when the requested image stream does not exist.
     /// </summary>
     E37ImageStreamNotFound,
+
+    /// <summary>
+    /// Raised when the connection to a found device could not be established, e.g. its hardware was not located.
+    /// </summary>
+    DeviceConnectionFailed,
 }

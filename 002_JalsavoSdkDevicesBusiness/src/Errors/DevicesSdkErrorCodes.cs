@@ -1,5 +1,3 @@
-using Jalsavo.SeltaVex.Exceptions;
-
 namespace Jalsavo.Sdk.Devices.Business.Errors;
 
 /// <summary>

@@ -54,4 +54,74 @@ public enum ExceptionCategory
     /// Remote service or subsystem is currently unavailable (e.g., storage, controller unreachable).
     /// </summary>
     ServiceUnavailable = 9,
+
+    /// <summary>
+    /// The supplied data failed validation.
+    /// </summary>
+    Validation = 10,
+
+    /// <summary>
+    /// The supplied input could not be used.
+    /// </summary>
+    Input = 11,
+
+    /// <summary>
+    /// Requested resource could not be found.
+    /// </summary>
+    NotFound = 12,
+
+    /// <summary>
+    /// The caller is not authorized to perform the operation.
+    /// </summary>
+    Unauthorized = 13,
+
+    /// <summary>
+    /// A business rule prevented the operation.
+    /// </summary>
+    Business = 14,
+
+    /// <summary>
+    /// Communication with the device or a dependent component failed.
+    /// </summary>
+    Communication = 15,
+
+    /// <summary>
+    /// The device reported or caused the error.
+    /// </summary>
+    Device = 16,
+
+    /// <summary>
+    /// The configuration is missing or invalid.
+    /// </summary>
+    Configuration = 17,
+
+    /// <summary>
+    /// The requested operation is not supported.
+    /// </summary>
+    NotSupported = 18,
+
+    /// <summary>
+    /// A component of the device ecosystem (device software, drivers, libraries) is missing or failed.
+    /// </summary>
+    DeviceEcosystem = 19,
+
+    /// <summary>
+    /// Reading or writing user files failed.
+    /// </summary>
+    UserIo = 20,
+
+    /// <summary>
+    /// The measurement could not be performed or evaluated.
+    /// </summary>
+    Measurement = 21,
+
+    /// <summary>
+    /// The device could not carry out the operation in its current operational state.
+    /// </summary>
+    Operational = 22,
+
+    /// <summary>
+    /// An internal technical issue prevented the operation.
+    /// </summary>
+    TechnicalIssue = 23,
 }

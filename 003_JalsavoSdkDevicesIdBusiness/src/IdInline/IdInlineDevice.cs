@@ -1,10 +1,8 @@
 using Jalsavo.DataVault.Entities.Business.Measurements;
-using Jalsavo.SeltaVex;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
-using Stemmer.Cvb;
 using Stemmer.Cvb.Driver;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
@@ -114,7 +112,7 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
         await Task.Delay(2000);
     }
 
-    public override Task<(byte[] Content, string MimeType)> GetImage(string sourceKeyRaw, double? exposureTimeMilliseconds, double? quality = 1.0)
+    public override Task<(byte[], string)> GetImage(string sourceKeyRaw, double? exposureTimeMilliseconds, double? quality = 1.0)
     {
         // get the raw image data
         (byte[] Content, string MimeType) imageData = IdInlineCommunications.GetImageData();
@@ -150,7 +148,7 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
 
     }
 
-    public override Task<(byte[] Content, string MimeType)> GetImageStreamSnapshot(string sourceKey)
+    public override Task<(byte[], string)> GetImageStreamSnapshot(string sourceKey)
     {
         (byte[] Content, string MimeType) imageData = IdInlineCommunications.GetImageData();
 
@@ -167,7 +165,7 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
         return Task.FromResult(SpinWait.SpinUntil(() => true, 1000) ? imageData : (Array.Empty<byte>(), "image/bmp"));
     }
 
-    public override async IAsyncEnumerable<(byte[] Content, string MimeType, DateTimeOffset TimeStamp)> StreamImages(string sourceKey, [EnumeratorCancellation] CancellationToken cancellationToken)
+    public override async IAsyncEnumerable<(byte[], string, DateTimeOffset)> StreamImages(string sourceKey, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         // Each pass grabs a fresh snapshot and then waits 100 ms, so frames arrive at most about
         // ten per second plus grab time.

@@ -55,7 +55,7 @@ public class IdInlineDeviceScanner : DeviceScanner
             // Discover cameras
             await IdInlineCommunications.DiscoverCameras();
             UpdateStatus(DeviceScanStatus.Scanning);
-            foreach (var info in IdInlineCommunications.DeviceList)
+            foreach (DiscoveryInformation info in IdInlineCommunications.DeviceList)
             {
                 string serial = info[DiscoveryProperties.DeviceSerialNumber];
                 string ip = null;

@@ -78,7 +78,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock
             return;
         }
 
-        public override Task<(byte[] data, string mimeType)> GetImage(string sourceKey, double? exposureTimeMilliseconds, double? quality = 1)
+        public override Task<(byte[], string)> GetImage(string sourceKey, double? exposureTimeMilliseconds, double? quality = 1)
         {            
             using var img = new Bitmap(1280, 1024);
             // A new generator per call, so every image gets a fresh set of tile colours.
@@ -130,14 +130,14 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock
             Console.WriteLine($"IdInlineMockDevice.ConfigureImageStream({sourceKey}, {exposureTimeMilliseconds}, {scaleFactor}, {mimeType}, {quality})");
         }
 
-        public override Task<(byte[] data, string mimeType)> GetImageStreamSnapshot(string sourceKey)
+        public override Task<(byte[], string)> GetImageStreamSnapshot(string sourceKey)
         {
             // No exposure time is passed, which matches the image generation, since it does not
             // use exposure anyway.
             return GetImage(sourceKey, null);
         }
         
-        public override async IAsyncEnumerable<(byte[] imageData, string mimeType, DateTimeOffset capturedTimestamp)> StreamImages(
+        public override async IAsyncEnumerable<(byte[], string, DateTimeOffset)> StreamImages(
             string sourceKey, 
             [EnumeratorCancellation] CancellationToken cancellationToken)
         {

@@ -8,7 +8,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock;
 /// </summary>
 public class IdInlineMockDeviceScanner : DeviceScanner
 {
-    public IdInlineMockDeviceScanner(ILifecycle lifecycle) : base(lifecycle, "id_inline")
+    public IdInlineMockDeviceScanner(ILifecycle lifecycle)
     {
     }
 

@@ -177,16 +177,16 @@ public static class GenericDictionaryConverters
             // Missing or null entries leave the property at its constructed default.
             if (dict.TryGetValue(keyName, out var value) && value != null)
             {
-                var propType = prop.PropertyType;
-                // Check for byte[] before checking IList
-                if (propType is { IsArray: true, IsGenericType: false })
+                var propType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                // Check for byte[] before checking IList; the JSON form carries it as base64 text.
+                if (propType == typeof(byte[]))
                 {
-                    prop.SetValue(instance, value);
+                    prop.SetValue(instance, value is string base64 ? Convert.FromBase64String(base64) : value);
                 }
                 else if (propType.IsArray)
                 {
-                    // Elements are rebuilt only from dictionaries; elements of any other kind
-                    // become null.
+                    // Dictionary elements are rebuilt as objects; elements of any other kind are
+                    // converted to the element type.
                     if (value is IList<object?> array)
                     {
                         var elementType = propType.GetElementType();
@@ -196,7 +196,9 @@ public static class GenericDictionaryConverters
                             for (var i = 0; i < array.Count; i++)
                             {
                                 typedArray.SetValue(
-                                    FromDictionary(array[i] as Dictionary<string, object?>, elementType),
+                                    array[i] is Dictionary<string, object?> element
+                                        ? FromDictionary(element, elementType)
+                                        : Convert.ChangeType(array[i], elementType),
                                     i);
                             }
 
@@ -211,7 +213,9 @@ public static class GenericDictionaryConverters
                     // The cast assumes the value is a List<object?>; any other list type throws.
                     foreach (var item in (List<object?>)value)
                     {
-                        typedList?.Add(FromDictionary(item as Dictionary<string, object?>, elementType));
+                        typedList?.Add(item is Dictionary<string, object?> element
+                            ? FromDictionary(element, elementType)
+                            : Convert.ChangeType(item, elementType));
                     }
 
                     prop.SetValue(instance, typedList);
@@ -233,7 +237,7 @@ public static class GenericDictionaryConverters
                     var nestedObj = FromDictionary(dictValue, measurementComponentType);
                     prop.SetValue(instance, nestedObj);
                 }
-                else if (prop.PropertyType.IsEnum)
+                else if (propType.IsEnum)
                 {
                     prop.SetValue(instance, System.Enum.Parse(propType, value.ToString().ToUpperCamelCase()));
                 }
@@ -249,6 +253,10 @@ public static class GenericDictionaryConverters
                 else if (propType == typeof(System.TimeSpan) || propType == typeof(System.TimeSpan?))
                 {
                     prop.SetValue(instance, System.TimeSpan.Parse(value.ToString()!));
+                }
+                else if (propType == typeof(object))
+                {
+                    prop.SetValue(instance, value);
                 }
                 else if (!propType.IsPrimitive && propType != typeof(string))
                 {

@@ -1,6 +1,5 @@
 using System.Management;
 using System.Net.NetworkInformation;
-using Jalsavo.SeltaVex.Source.Jalsavo.SeltaVex.Validators;
 
 namespace Jalsavo.SeltaVex.Helpers;
 

@@ -112,7 +112,7 @@ namespace Jalsavo.SeltaVex.Logger
                 Info("Privileged: {Privileged}", IsPrivilegedProcess);
                 Info("System uptime: {Uptime}", TimeSpan.FromMilliseconds(TickCount64));
                 Info("Processor: {CPU} ({Count} processors)", SystemHelper.GetProcessorInfoWindows(), ProcessorCount);
-                Info("RAM: {RAM:F1} GiB (working set {WorkingSet:F1} GiB)", SystemHelper.GetRamInfoWindows(), WorkingSet / (1024 * 1024));
+                Info("RAM: {RAM:F1} GiB (working set {WorkingSet:F1} GiB)", SystemHelper.GetRamInfoWindows(), WorkingSet / (1024.0 * 1024 * 1024));
                 Info("Free Memory: {FreeMemory:F1} GiB", SystemHelper.GetFreeMemoryWindows());
                 Info("AV software: {AntiVirusSoftware}", SystemHelper.GetAntivirusName());
                 Info("System language: {Language} - {CultureName}", CultureInfo.CurrentUICulture.DisplayName, CultureInfo.CurrentCulture.DisplayName);

@@ -14,6 +14,6 @@ public class CborEnumToStringConverter<TEnum> : ICBORToFromConverter<TEnum> wher
     public CBORObject ToCBORObject(TEnum value)
     {
         // Undefined enum values are written as their number in text form, not as a name.
-        return CBORObject.FromString(value.ToString());
+        return CBORObject.FromObject(value.ToString());
     }
 }

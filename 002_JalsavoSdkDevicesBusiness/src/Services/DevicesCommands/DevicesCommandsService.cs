@@ -26,6 +26,6 @@ public class DevicesCommandsService : IDevicesCommandsService
         => device.ExecuteMeasurement(measurementKey, parameters);
 
     /// <inheritdoc/>
-    public Task<(byte[] ImageData, string MimeType)> GetImage(Device device, string sourceKey, double? exposureMs)
+    public Task<(byte[] Image, string MimeType)> GetImage(Device device, string sourceKey, double? exposureMs)
         => device.GetImage(sourceKey, exposureMs, 1);
 }

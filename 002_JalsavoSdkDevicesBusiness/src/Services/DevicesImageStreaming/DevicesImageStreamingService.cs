@@ -169,7 +169,7 @@ public class DevicesImageStreamingService : IDevicesImageStreamingService
     }
 
     /// <inheritdoc />
-    public async Task<(byte[] ImageData, string MimeType)> GetSnapshot(string deviceId, string sourceKey)
+    public async Task<(byte[] Bytes, string MimeType)> GetSnapshot(string deviceId, string sourceKey)
     {
         ImageStream? stream = this.GetStream(deviceId, sourceKey)
             ?? throw new DeviceImageException(
@@ -177,10 +177,10 @@ public class DevicesImageStreamingService : IDevicesImageStreamingService
                 $"Image stream for device '{deviceId}' and source '{sourceKey}' not found.",
                 ExceptionCategory.NotAvailable);
 
-        (byte[] ImageData, string MimeType) imageData = await stream.Device.GetImageStreamSnapshot(sourceKey);
+        (byte[] Bytes, string MimeType) imageData = await stream.Device.GetImageStreamSnapshot(sourceKey);
 
         // Cache the result and update timestamp
-        stream.LastImageData = imageData.ImageData;
+        stream.LastImageData = imageData.Bytes;
         stream.LastImageMimeType = imageData.MimeType;
         stream.LastImageTimestamp = DateTimeOffset.UtcNow;
 
@@ -188,7 +188,7 @@ public class DevicesImageStreamingService : IDevicesImageStreamingService
     }
 
     /// <inheritdoc />
-    public IAsyncEnumerable<(byte[] ImageData, string MimeType, DateTimeOffset Timestamp)> StreamImages(
+    public IAsyncEnumerable<(byte[] Image, string MimeType, DateTimeOffset Timestamp)> StreamImages(
         string deviceId,
         string sourceKey,
         CancellationToken cancellationToken)

@@ -125,15 +125,15 @@ public static class TypeSerializationHelper
     /// </summary>
     private static string CleanTypeString(string input)
     {
-        var aqnPattern = @"(\[\[.*?)(, [^,]+, Version=.+?)(, Culture=.+?)(, PublicKeyToken=.+?)?\]\]";
-        var intermediate = Regex.Replace(input, aqnPattern, "$1]]");
+        var aqnPattern = @"(\[[^\[\],]+)(, [^,\]]+, Version=[^,\]]+)(, Culture=[^,\]]+)(, PublicKeyToken=[^,\]]+)?\]";
+        var intermediate = Regex.Replace(input, aqnPattern, "$1]");
 
-        var duplicatePattern = @"(\[\[.*?\]\])(, \[\[.*?\]\])";
+        var duplicatePattern = @"(\[\[.*?\])\], \[(\[.*?\]\])";
 
         // Keep processing until no more changes
         while (Regex.IsMatch(intermediate, duplicatePattern))
         {
-            intermediate = Regex.Replace(intermediate, duplicatePattern, "$1$2");
+            intermediate = Regex.Replace(intermediate, duplicatePattern, "$1,$2");
         }
 
         return intermediate;

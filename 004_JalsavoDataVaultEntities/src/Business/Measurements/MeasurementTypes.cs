@@ -38,5 +38,35 @@ public enum MeasurementTypes
     /// <summary>
     /// Array object type.
     /// </summary>
-    Array
+    Array,
+
+    /// <summary>
+    /// A number.
+    /// </summary>
+    Number,
+
+    /// <summary>
+    /// A number or numbers with a unit.
+    /// </summary>
+    NumberWithUnit,
+
+    /// <summary>
+    /// A numeric value.
+    /// </summary>
+    Numeric,
+
+    /// <summary>
+    /// A container of sub ordinate components.
+    /// </summary>
+    Container,
+
+    /// <summary>
+    /// A collection of values.
+    /// </summary>
+    Collection,
+
+    /// <summary>
+    /// The measurement type is not known.
+    /// </summary>
+    Unknown
 }

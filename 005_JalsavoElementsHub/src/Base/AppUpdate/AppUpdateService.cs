@@ -141,7 +141,7 @@ public class AppUpdateService : IAppUpdateService
         RLog.Info("App updates: Updating to version {version}...", this.NewVersion.TargetFullRelease.Version);
         // The updater waits for this process to exit, which StopApplication triggers; silent is
         // false, restart true.
-        await _updateManager.WaitExitThenApplyUpdatesAsync(this.NewVersion.TargetFullRelease, false, true);
+        _updateManager.WaitExitThenApplyUpdates(this.NewVersion.TargetFullRelease, false, true);
 
         RLog.Info("App updates: Version {version} applied, shutting down...", this.NewVersion.TargetFullRelease.Version);
         _hostApplicationLifetime.StopApplication();

@@ -6,24 +6,34 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Jalsavo.ElementsHub.Base.Aspects;
-using Jalsavo.ElementsHub.Business.Extensions.Constants;
-using Jalsavo.ElementsHub.Business.Internal;
 using Jalsavo.ElementsHub.Business.OutputFormatters;
 using Jalsavo.ElementsHub.Host;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
-using Jalsavo.ElementsHub.Base.Extensions;
 using Jalsavo.SeltaVex;
 using Jalsavo.SeltaVex.Helpers;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using Microsoft.OpenApi.Models;
-using Jalsavo.ElementsHub.Business.Factories;
 using static Jalsavo.SeltaVex.Logger.RLog;
 using Jalsavo.SeltaVex.Logger;
-using Jalsavo.ElementsHub.Base.Factories;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
+using Microsoft.Extensions.Options;
+using Jalsavo.ElementsHub.Base.AppUpdate;
+using Jalsavo.ElementsHub.Business.Mapper;
+using Jalsavo.SeltaVex.Services.Processes;
+using Jalsavo.SeltaVex.Services.SystemCheck;
+using Jalsavo.SeltaVex.Services.Version;
+using Jalsavo.Sdk.Devices.Business.Entities;
+using Jalsavo.Sdk.Devices.Business.Services.Devices;
+using Jalsavo.Sdk.Devices.Business.Services.DevicesCalibration;
+using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
+using Jalsavo.Sdk.Devices.Business.Services.DevicesConfiguration;
+using Jalsavo.Sdk.Devices.Business.Services.DevicesImageStreaming;
+using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
+using Jalsavo.Sdk.Devices.Business.Services.Lifecycle;
+using Jalsavo.AppearanceElements.Porters.Business;
 
 namespace Jalsavo.ElementsHub.Business.Core;
 
@@ -89,7 +99,49 @@ public static class AppLauncher {
     }
 
     /// <summary>
-    /// Not called from this class. Returns without binding when a "urls" configuration value is
+    /// Chooses the port and registers everything the controllers and services take: the services
+    /// as singletons (they keep state and subscribe to lifecycle events in their constructors), the
+    /// mapper, the controllers with the image formatter, API versioning and Swagger.
+    /// </summary>
+    [Log]
+    public static void ConfigureKestrel(WebApplicationBuilder webApplicationBuilder) {
+        TrySelectFreePortIfDefaultInUse(webApplicationBuilder);
+
+        var services = webApplicationBuilder.Services;
+
+        // One lifecycle instance serves both interfaces.
+        services.AddSingleton<IDevicesConfigurationService, DevicesConfigurationService>();
+        services.AddSingleton<LifecycleService>();
+        services.AddSingleton<ILifecycleService>(provider => provider.GetRequiredService<LifecycleService>());
+        services.AddSingleton<ILifecycle>(provider => provider.GetRequiredService<LifecycleService>());
+        services.AddSingleton<IDevicesService, DevicesService>();
+        services.AddSingleton<IDevicesScanService, DevicesScanService>();
+        services.AddSingleton<IDevicesImageStreamingService, DevicesImageStreamingService>();
+        services.AddSingleton<IDevicesCalibrationService, DevicesCalibrationService>();
+        services.AddSingleton<IDevicesCommandsService, DevicesCommandsService>();
+
+        services.AddSingleton<IAppUpdateService, AppUpdateService>();
+        services.AddSingleton<IProcessesService, ProcessesService>();
+        services.AddSingleton<IVersionService, VersionService>();
+        services.AddSingleton<ISystemCheckService, SystemCheckService>();
+        services.AddSingleton<RaeFileImporter>();
+        services.AddSingleton<IAppService, AppService>();
+
+        MapperRegistration.Register(services);
+
+        services.AddControllers(options => options.OutputFormatters.Insert(0, new ImageOutputFormatter()));
+        services.AddApiVersioning();
+        services.AddVersionedApiExplorer(options => {
+            // Group names read "v1"; routes are documented as /v1/... instead of /v{version}/...
+            options.GroupNameFormat = "'v'VVV";
+            options.SubstituteApiVersionInUrl = true;
+        });
+        services.AddTransient<IConfigureOptions<SwaggerGenOptions>, ConfigureSwaggerOptions>();
+        services.AddSwaggerGen(options => options.OperationFilter<SwaggerDefaultValues>());
+    }
+
+    /// <summary>
+    /// Called from ConfigureKestrel. Returns without binding when a "urls" configuration value is
     /// set, so an explicit setting always wins over the default and fallback ports.
     /// </summary>
     private static void TrySelectFreePortIfDefaultInUse(WebApplicationBuilder webApplicationBuilder) {

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Jalsavo.ElementsHub.Base.Aspects;
+using Jalsavo.ElementsHub.Base;
 using Jalsavo.ElementsHub.Base.AppUpdate;
 using Velopack;
 
@@ -39,7 +40,7 @@ namespace Jalsavo.ElementsHub.Endpoints.AppUpdate
             // reports "-" rather than null.
             var response = new AppUpdateInfoDtoV1()
             {
-                CurrentVersion = "1.6.4",
+                CurrentVersion = VersionInformation.VersionRawWithoutSuffix,
                 AvailableVersion = targetRelease?.TargetFullRelease.Version.ToFullString() ?? "-",
                 UpdateAvailable = mAppUpdateService.UpdateAvailable,
                 UpdateDownloaded = mAppUpdateService.UpdateDownloaded,
@@ -68,7 +69,7 @@ namespace Jalsavo.ElementsHub.Endpoints.AppUpdate
             if (action != AppUpdateActions.Check)
             {
                 if (mAppUpdateService.NewVersion == null)
-                    return BadRequest("There is new version available for update. Have you performed the update check first?");
+                    return BadRequest("There is no new version available for update. Have you performed the update check first?");
 
                 // Applying also requires the download to have finished, answered with 424 instead
                 // of 400 to mark the missing step.
@@ -97,7 +98,7 @@ namespace Jalsavo.ElementsHub.Endpoints.AppUpdate
             // action has run.
             var response = new AppUpdateInfoDtoV1()
             {
-                CurrentVersion = "1.6.4",
+                CurrentVersion = VersionInformation.VersionRawWithoutSuffix,
                 AvailableVersion = mAppUpdateService.NewVersion?.TargetFullRelease.Version.ToFullString() ?? "-",
                 UpdateAvailable = mAppUpdateService.UpdateAvailable,
                 UpdateDownloaded = mAppUpdateService.UpdateDownloaded,

@@ -116,7 +116,7 @@ namespace Jalsavo.ElementsHub.Endpoints.AvailableDevices
                 // subtype of the returned device can be read too. Name matching ignores case.
                 var property = availableDevice.GetType().GetPropertyCaseInsensitive(propertyName);
                 if (property == null)
-                    return new ApiNotFound(ErrorCodes.E3AvailablePropertyNotFound, $"Device property \"{propertyName}\" for device \"{realDeviceId}\" not found.");
+                    return new ApiNotFound(ErrorCodes.E4DevicePropertyNotFound, $"Device property \"{propertyName}\" for device \"{realDeviceId}\" not found.");
                 else
                 {
                     // The raw value is returned unmapped. A null value goes out as 204 No Content

@@ -51,7 +51,7 @@ public class ConnectedDevicesCalibrationsV1Controller : ControllerBase
         {
             return new ApiNotFound(
                 ErrorCodes.E5ConnectedDeviceNotFound,
-                detail: $"Connected device \"{normalizedDeviceId}\" not found.");
+                value: $"Connected device \"{normalizedDeviceId}\" not found.");
         }
 
         var calibrations = await device.GetCalibrations();
@@ -72,7 +72,7 @@ public class ConnectedDevicesCalibrationsV1Controller : ControllerBase
         {
             return new ApiNotFound(
                 ErrorCodes.E5ConnectedDeviceNotFound,
-                detail: $"Connected device \"{normalizedDeviceId}\" not found.");
+                value: $"Connected device \"{normalizedDeviceId}\" not found.");
         }
 
         // Pre-check: verify the calibration key exists in the device's available calibrations
@@ -84,7 +84,7 @@ public class ConnectedDevicesCalibrationsV1Controller : ControllerBase
         {
             return new ApiNotFound(
                 ErrorCodes.E28CalibrationNotFound,
-                detail: $"The calibration key \"{request.CalibrationKey}\" was not found in the available calibrations of the device \"{normalizedDeviceId}\".");
+                value: $"The calibration key \"{request.CalibrationKey}\" was not found in the available calibrations of the device \"{normalizedDeviceId}\".");
         }
 
         // Map parameters from DTO if provided
@@ -120,7 +120,7 @@ public class ConnectedDevicesCalibrationsV1Controller : ControllerBase
         {
             return new ApiNotFound(
                 ErrorCodes.E5ConnectedDeviceNotFound,
-                detail: $"Connected device \"{normalizedDeviceId}\" not found.");
+                value: $"Connected device \"{normalizedDeviceId}\" not found.");
         }
 
         // Status is keyed by serial number and device class, not by the route's device id.
@@ -137,7 +137,7 @@ public class ConnectedDevicesCalibrationsV1Controller : ControllerBase
             // call leaves calibrationInfo null in either case instead of throwing.
             calibrationData?.Calibrations.TryGetValue(calibrationDefinition.Identifier, out calibrationInfo);
 
-            // A calibration with no stored record is reported as NeverCalibrated, taking its
+            // A calibration with no stored record is reported as NotCalibrated, taking its
             // intervals from the device's definition, so every available calibration appears
             // exactly once in the response.
             if (calibrationInfo == null)
@@ -146,7 +146,7 @@ public class ConnectedDevicesCalibrationsV1Controller : ControllerBase
                 {
                     CalibrationKey = calibrationDefinition.Identifier,
                     LastCalibrationTime = null,
-                    Status = CalibrationStatus.NeverCalibrated,
+                    Status = CalibrationStatus.NotCalibrated,
                     RecommendedInterval = calibrationDefinition.RecommendedInterval,
                     OverdueInterval = calibrationDefinition.OverdueInterval
                 };

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Jalsavo.ElementsHub.Base.Aspects;
 using Jalsavo.ElementsHub.Business.Errors;
 using Jalsavo.ElementsHub.Host;
-using Jalsavo.Sdk.Devices.Abstractions;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
 

@@ -91,7 +91,7 @@ public class ConnectedDevicesV1Controller : ControllerBase
         // Matched against the runtime type of the device, so any public property it exposes can be
         // read by name regardless of casing. An unknown name returns the same not-found error code
         // as a missing device.
-        System.Reflection.PropertyInfo? prop =
+        global::System.Reflection.PropertyInfo? prop =
             PropertyHelpers.GetPropertyCaseInsensitive(connectedDevice.GetType(), propertyName);
         if (prop is null)
         {
@@ -142,8 +142,7 @@ public class ConnectedDevicesV1Controller : ControllerBase
     {
         try
         {
-            // Unlike the other endpoints, the id is passed through without lower-casing.
-            bool result = await _deviceService.DisconnectDevice(deviceId);
+            bool result = await _deviceService.DisconnectDevice(deviceId.ToLowerInvariant());
             return Ok(result);
         }
         catch (DeviceException ex)

@@ -3,7 +3,7 @@ using Jalsavo.ElementsHub.Base.Aspects;
 using Jalsavo.ElementsHub.Business.Errors;
 using Jalsavo.ElementsHub.Endpoints.ImageStreams.Satellite;
 using Jalsavo.ElementsHub.Host;
-using Jalsavo.Sdk.Devices.Business.Enums;
+using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesImageStreaming;
 using System.Linq;
 
@@ -95,7 +95,7 @@ namespace Jalsavo.ElementsHub.Endpoints.ImageStreams
 
             // The stop call only reports found or not found, so a false result is turned into the
             // stream-not-found error.
-            if (!stopResult) return new ApiNotFound(ErrorCodes.E37ImageStreamNotFound.ToString(), $"Image stream for device '{lowerDeviceId}' and source '{sourceKey}' not found.");
+            if (!stopResult) return new ApiNotFound(ErrorCodes.E37ImageStreamNotFound, $"Image stream for device '{lowerDeviceId}' and source '{sourceKey}' not found.");
 
             return Ok(true);
         }
@@ -206,7 +206,7 @@ namespace Jalsavo.ElementsHub.Endpoints.ImageStreams
                 Response.ContentType = "application/json";
                 await Response.WriteAsJsonAsync(new Business.Errors.ErrorInfo
                 {
-                    ErrorCode = ErrorCodes.E37ImageStreamNotFound.ToString(),
+                    ErrorCode = ErrorCodes.E37ImageStreamNotFound.ExtractErrorNumber(),
                     Message = $"Image stream for device '{lowerDeviceId}' and source '{sourceKey}' not found. Start the stream first.",
                     HttpStatusCode = StatusCodes.Status404NotFound
                 }, cancellationToken);

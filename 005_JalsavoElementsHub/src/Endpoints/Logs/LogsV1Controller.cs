@@ -25,15 +25,15 @@ public class LogsV1Controller : ControllerBase
         var logFilePath = Jalsavo.SeltaVex.Logger.RLog.LogFilename;
 
         IActionResult result;
-        if (string.IsNullOrEmpty(logFilePath) || !System.IO.File.Exists(logFilePath))
+        if (string.IsNullOrEmpty(logFilePath) || !global::System.IO.File.Exists(logFilePath))
         {
             result = NotFound("Log file not found.");
         }
         else
         {
             // Return the log file as a download
-            var fileStream = new System.IO.FileStream(logFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-            result = File(fileStream, "text/plain", System.IO.Path.GetFileName(logFilePath), enableRangeProcessing: true);
+            var fileStream = new global::System.IO.FileStream(logFilePath, global::System.IO.FileMode.Open, global::System.IO.FileAccess.Read, global::System.IO.FileShare.ReadWrite);
+            result = File(fileStream, "text/plain", global::System.IO.Path.GetFileName(logFilePath), enableRangeProcessing: true);
         }
 
         return result;

@@ -81,7 +81,7 @@ namespace Jalsavo.ElementsHub.Endpoints.Scan
             PropertyInfo property = PropertyHelpers.GetPropertyCaseInsensitive(scan.GetType(), propertyName);
             if (property == null)
             {
-                return new ApiNotFound(ErrorCodes.E1DeviceScanPropertyNotFound,
+                return new ApiNotFound(ErrorCodes.E2DeviceScanPropertyNotFound,
                     $"Device scan property \"{propertyName}\" for scan \"{scanId}\" not found.");
             }
 

@@ -42,7 +42,7 @@ namespace Jalsavo.ElementsHub.Endpoints.SystemCheck
             var checkResult = _systemCheckService.SpawnSystemCheckRun();
             // Checks are only registered on the run here; none executes until RunChecks is awaited
             // below.
-            _systemCheckService.AddCheck(checkResult, typeof(UsbControllerVersion3AvailableCheck),displayName: "USB Controller Version 3");
+            _systemCheckService.AddCheck(checkResult, typeof(UsbControllerVersion3AvailableCheck),localizedName: "USB Controller Version 3");
             // The limit is passed as the string "8" in an options dictionary, so the check itself
             // parses it; the intro gives it as 8 GB of memory.
             _systemCheckService.AddCheck(checkResult, typeof(MinimumMemoryCheck), new SystemCheckOptions { Options = { { "minimum", "8" } } }, "Minimum Memory");
@@ -79,7 +79,7 @@ namespace Jalsavo.ElementsHub.Endpoints.SystemCheck
                 case "device":
                     // Left to propagate so the global error handling maps the device error to its
                     // response, documented here as 424.
-                    throw new DeviceConnectException(ErrorCodes.E31DemoError, "This is a device test exception to test the error handling.");
+                    throw new DeviceConnectException(ErrorCodes.E31DemoError, "This is a device test exception to test the error handling.", ExceptionCategory.DependencyNotMet);
 
                 case "unhandled":
                     // Deliberately not a device error, so it exercises the path for unhandled

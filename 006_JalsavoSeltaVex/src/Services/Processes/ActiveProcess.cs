@@ -56,11 +56,12 @@ public class ActiveProcess
     }
 
     /// <summary>
-    /// Runs on the process exit thread. Handlers are detached before disposal so no callbacks
-    /// arrive afterwards.
+    /// Runs on the process exit thread. The output still buffered is delivered first, then handlers
+    /// are detached before disposal so no callbacks arrive afterwards.
     /// </summary>
     private void ProcessExited(object? sender, EventArgs e)
     {
+        _process.WaitForExit();
         _process.Exited -= ProcessExited;
         DeregisterOutputHandlers();
 

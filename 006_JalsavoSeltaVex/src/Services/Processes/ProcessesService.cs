@@ -36,7 +36,7 @@ public class ProcessesService : IProcessesService
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     RedirectStandardInput = true,
-                    StandardInputEncoding = Encoding.UTF8,
+                    StandardInputEncoding = new UTF8Encoding(false),
                     CreateNoWindow = true,
                     WorkingDirectory = string.IsNullOrWhiteSpace(workingDirectory) ? string.Empty : workingDirectory
                 },

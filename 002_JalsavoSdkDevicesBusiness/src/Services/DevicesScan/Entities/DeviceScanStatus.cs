@@ -34,4 +34,39 @@ public enum DeviceScanStatus
     /// Scan completed successfully and results are available.
     /// </summary>
     Stopped,
+
+    /// <summary>
+    /// The scan is being started.
+    /// </summary>
+    Starting,
+
+    /// <summary>
+    /// The scanner is stopping the running scan.
+    /// </summary>
+    StoppingScan,
+
+    /// <summary>
+    /// A device was found.
+    /// </summary>
+    Found,
+
+    /// <summary>
+    /// The scan ended.
+    /// </summary>
+    Ended,
+
+    /// <summary>
+    /// The scan was initiated and discovery is running.
+    /// </summary>
+    Initiated,
+
+    /// <summary>
+    /// The scan was terminated.
+    /// </summary>
+    Terminated,
+
+    /// <summary>
+    /// The scan has started.
+    /// </summary>
+    Started,
 }

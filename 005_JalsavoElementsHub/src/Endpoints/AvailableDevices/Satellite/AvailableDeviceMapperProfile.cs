@@ -1,10 +1,7 @@
 using AutoMapper;
 using Jalsavo.ElementsHub.Business.Entities;
-using Jalsavo.Sdk.Devices.AestheticsDevice.Data;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
-using Jalsavo.Sdk.Devices.Id.Data;
-using Jalsavo.Sdk.Devices.Id.Data.Commands;
 
 namespace Jalsavo.ElementsHub.Endpoints.AvailableDevices.Satellite
 {

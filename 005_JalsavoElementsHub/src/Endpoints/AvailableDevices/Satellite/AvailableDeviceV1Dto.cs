@@ -1,7 +1,4 @@
 using Jalsavo.ElementsHub.Business.Entities;
-using Jalsavo.Sdk.Devices.AestheticsDevice.Data;
-using Jalsavo.Sdk.Devices.AestheticsDevice.Data.Commands;
-using Jalsavo.Sdk.Devices.AestheticsDevice.Data.Events;
 using System.Text.Json.Serialization;
 
 

@@ -37,7 +37,7 @@ public class ConnectedDeviceMapperProfile : Profile
 
         CreateMap<DeviceOperationParameterDefinition, DeviceCommandParameterDefinitionV1Dto>()
             .ForMember(dto => dto.Key, member => member.MapFrom(entity => entity.Key))
-            .ForMember(dto => dto.Type, member => member.MapFrom(entity => entity.ValueType.ToString()))
+            .ForMember(dto => dto.Type, member => member.MapFrom(entity => entity.Type.ToString()))
             .ForMember(dto => dto.Description, member => member.MapFrom(entity => entity.Description));
 
         CreateMap<DeviceOperationParameter, DeviceOperationParameterV1Dto>()

@@ -1,7 +1,5 @@
 using System.ComponentModel;
-using EnumExtensions;
 using JetBrains.Annotations;
-using Jalsavo.ElementsHub.Endpoints.ExtensionMethods;
 
 namespace Jalsavo.ElementsHub.Endpoints.ConnectedDevices.Satellite;
 

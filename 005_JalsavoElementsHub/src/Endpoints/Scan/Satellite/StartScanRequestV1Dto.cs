@@ -8,6 +8,6 @@ public record StartScanRequestV1Dto
     /// Device class is mandatory; the serial and IP filters are optional.
     /// </summary>
     [Required] public required string DeviceClass { get; init; }
-    public string SerialNumberFilter { get; init; }
-    public string IpAddressFilter { get; init; }
+    public string? SerialNumberFilter { get; init; }
+    public string? IpAddressFilter { get; init; }
 }

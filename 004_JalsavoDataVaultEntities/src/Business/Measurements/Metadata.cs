@@ -1,0 +1,22 @@
+namespace Jalsavo.DataVault.Entities.Business.Measurements;
+
+/// <summary>
+/// Metadata of a measurement component.
+/// </summary>
+public record Metadata : IMetadata<MeasurementComponent>
+{
+    /// <summary>
+    /// Gets or sets the measurement unit.
+    /// </summary>
+    public string? Unit { get; set; }
+
+    /// <summary>
+    /// Gets or sets the measurement accuracy in percent.
+    /// </summary>
+    public string? Accuracy { get; set; }
+
+    /// <summary>
+    /// Gets or sets the environmental conditions, when acquiring the values.
+    /// </summary>
+    public IMeasurementComponent<MeasurementComponent>? Environment { get; set; }
+}

@@ -1,0 +1,19 @@
+using Jalsavo.DataVault.Entities.Base;
+
+namespace Jalsavo.DataVault.Entities.Business.Vaults;
+
+/// <summary>
+/// Serializable vault information.
+/// </summary>
+public record VaultGenericDto : IdentifiableGenericDto
+{
+    /// <summary>
+    /// Gets or sets the owner identifier.
+    /// </summary>
+    public string? Owner { get; set; }
+
+    /// <summary>
+    /// Gets or sets the vault name.
+    /// </summary>
+    public string? Name { get; set; }
+}

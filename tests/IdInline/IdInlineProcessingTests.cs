@@ -1,0 +1,78 @@
+using Jalsavo.Sdk.Devices.Id.Business;
+using Xunit;
+
+namespace Jalsavo.ElementsHub.Tests.IdInline;
+
+/// <summary>
+/// The IdInline camera path's own image rules on synthetic frames (no camera, no WPF): unpacking a frame,
+/// cutting the transmission areas, and the sharpness of an edge against its tare.
+/// </summary>
+public class IdInlineProcessingTests
+{
+    [Fact]
+    public void Process_the_Image_ReadsLittleEndianPixelsOfTheCameraDepth()
+    {
+        IdInlineProcessing.CameraBytesPerPixel = 2;
+
+        var pixels = IdInlineProcessing.Process_the_Image([0x34, 0x12, 0xFF, 0x0F]);
+
+        Assert.Equal([0x1234, 0x0FFF], pixels);
+    }
+
+    [Fact]
+    public void GatherTransmissionData_FullAreaRoiHoldsExactlyTheMeasurementArea()
+    {
+        IdInlineProcessing.CameraWidth = 20;
+        IdInlineProcessing.TransRoiSize = 2;
+        IdInlineProcessing.RoiTransmittanceMeasurementData = new int[1][][];
+        var device = new IdtxDevice
+        {
+            TransmissionRoiLocations = Enumerable.Range(0, 7).Select(_ => new[] { 0, 0 }).ToArray(),
+            MeasurementAreaSizeData = [3, 4, 5, 2] // x, y, width, height
+        };
+
+        IdInlineCalculations.GatherTransmissionData(Enumerable.Range(0, 200).ToArray(), 0, device);
+
+        Assert.Equal([83, 84, 85, 86, 87, 103, 104, 105, 106, 107], IdInlineProcessing.RoiTransmittanceMeasurementData[0][6]);
+        Assert.Equal([0, 1, 20, 21], IdInlineProcessing.RoiTransmittanceMeasurementData[0][0]);
+    }
+
+    [Fact]
+    public void Sharpness_IsFullForTheTaredEdgeAndLowerForABlurredOne()
+    {
+        const int width = 64, height = 16;
+        IdInlineProcessing.CameraWidth = width;
+        IdInlineProcessing.RoiWidth = IdInlineProcessing.SampleSize = width;
+        IdInlineProcessing.RoiHeight = height;
+        IdInlineConfiguration.AstmEnabled = false;
+        var device = new IdtxDevice { PixelsPerMm = 40, AstmCorrectionPoints = [], RoiLocations = Enumerable.Range(0, 7).Select(_ => new[] { 0, 0, 1 }).ToArray() };
+        int[] Edge(int blur) => Enumerable.Range(0, width * height)
+            .Select(i => Math.Clamp(100 + (i % width - (width - blur) / 2) * 900 / Math.Max(blur, 1), 100, 1000)).ToArray();
+
+        double[] Measure(int blur)
+        {
+            IdInlineProcessing.RoiRawData = new int[7][];
+            IdInlineProcessing.RoiEsfData = new double[7][,];
+            IdInlineProcessing.RoiMtfData = new double[7][];
+            IdInlineProcessing.RoiSharpnessData = new double[1][][];
+            IdInlineProcessing.RoiSharpnessPercentages = new double[1][];
+            IdInlineProcessing.RoiHazePercentages = new double[1][];
+            IdInlineProcessing.RoiRawIdPercentages = new double[1][];
+            IdInlineCalculations.GatherRoiData(Edge(blur), 0, device);
+            if (IdInlineProcessing.RoiSharpnessTareData == null)
+            {
+                IdInlineProcessing.RoiSharpnessTareData = IdInlineProcessing.RoiMtfData;
+                IdInlineCalculations.CalculateHaze(IdInlineProcessing.RoiEsfData, true, device);
+            }
+
+            IdInlineCalculations.CalculateSharpnessAndHazePercentages(0, device);
+            return IdInlineProcessing.RoiSharpnessPercentages[0];
+        }
+
+        IdInlineProcessing.RoiSharpnessTareData = null;
+        Measure(1);
+
+        Assert.All(Measure(1), sharpness => Assert.Equal(100, sharpness, 6));
+        Assert.All(Measure(16), sharpness => Assert.InRange(sharpness, 1, 90));
+    }
+}
