@@ -27,7 +27,8 @@ public class AppService : IAppService
     /// it.
     /// </summary>
     public static string LocalAppData =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ProductName);
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData,
+            Environment.SpecialFolderOption.Create), ProductName);
 
     private readonly IConfiguration _configuration;
     private readonly IDevicesConfigurationService _devicesConfigurationService;

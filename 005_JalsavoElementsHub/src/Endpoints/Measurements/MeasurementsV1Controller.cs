@@ -27,7 +27,7 @@ public class MeasurementsV1Controller(
     [HttpPost("decode")]
     [ProducesResponseType(typeof(DecodedMeasurementResponse), 200)]
     [ProducesResponseType(400)]
-    public async Task<ActionResult> DecodeRaeFile(IFormFile file)
+    public async Task<ActionResult> DecodeRaeFile(IFormFile? file)
     {
         // A missing or zero-length upload gets a 400 before any buffering or decoding.
         if (file == null || file.Length == 0) return BadRequest(new { error = "No file uploaded" });
