@@ -27,7 +27,6 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
@@ -209,28 +208,24 @@ public class ServiceFixture : IAsyncLifetime
     }
 
     /// <summary>
-    /// 005's project folder: found above the test binaries (tests/bin/...), else above this source file
-    /// (a scratch project that compiles tests/ElementsHub from elsewhere).
+    /// 005's project folder, found above the test binaries (tests/bin/...).
     /// </summary>
-    private static string FindProjectDirectory([CallerFilePath] string sourceFile = "")
+    private static string FindProjectDirectory()
     {
-        foreach (var start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(sourceFile) ?? "" })
+        for (var directory = new DirectoryInfo(AppContext.BaseDirectory); directory is not null; directory = directory.Parent)
         {
-            for (var directory = new DirectoryInfo(start); directory is not null; directory = directory.Parent)
+            var candidate = Path.Combine(directory.FullName, ProjectFolder);
+            if (Directory.Exists(candidate))
             {
-                var candidate = Path.Combine(directory.FullName, ProjectFolder);
-                if (Directory.Exists(candidate))
-                {
-                    return candidate;
-                }
+                return candidate;
             }
         }
 
-        throw new DirectoryNotFoundException($"{ProjectFolder} not found above {AppContext.BaseDirectory} or {sourceFile}.");
+        throw new DirectoryNotFoundException($"{ProjectFolder} not found above {AppContext.BaseDirectory}.");
     }
 
     /// <summary>
-    /// The program built in the tests' own configuration, else the newest build of it.
+    /// The program built in the tests' own configuration by the tests project's reference to 005.
     /// </summary>
     private static string FindProgram(string projectDirectory)
     {
@@ -239,17 +234,7 @@ public class ServiceFixture : IAsyncLifetime
 #else
         const string configuration = "Release";
 #endif
-        var preferred = Path.Combine(projectDirectory, "bin", configuration, "net10.0", ProgramFile);
-        if (File.Exists(preferred))
-        {
-            return preferred;
-        }
-
-        var built = Directory.Exists(Path.Combine(projectDirectory, "bin"))
-            ? Directory.GetFiles(Path.Combine(projectDirectory, "bin"), ProgramFile, SearchOption.AllDirectories)
-                .OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault()
-            : null;
-        return built ?? throw new FileNotFoundException($"{ProgramFile} is not built under {projectDirectory}/bin.");
+        return Path.Combine(projectDirectory, "bin", configuration, "net10.0", ProgramFile);
     }
 
     [DllImport("libc", SetLastError = true)]
