@@ -1,24 +1,17 @@
 // Stand-in for System.Management (WMI): one instance of a WMI class with its properties.
 namespace System.Management;
 
-public class ManagementBaseObject
+public class ManagementObject
 {
     private readonly IReadOnlyDictionary<string, object?> _properties;
 
-    internal ManagementBaseObject(IReadOnlyDictionary<string, object?> properties) => _properties = properties;
+    internal ManagementObject(IReadOnlyDictionary<string, object?> properties) => _properties = properties;
 
     /// <summary>
     /// The property's value, or null when this machine has none for it. WMI names are case-insensitive.
     /// </summary>
     public object? this[string propertyName] =>
         _properties.FirstOrDefault(p => string.Equals(p.Key, propertyName, StringComparison.OrdinalIgnoreCase)).Value;
-}
-
-public class ManagementObject : ManagementBaseObject
-{
-    internal ManagementObject(IReadOnlyDictionary<string, object?> properties) : base(properties)
-    {
-    }
 }
 
 /// <summary>

@@ -9,29 +9,14 @@ public class ManagementObjectCollection : IEnumerable, IDisposable
 
     internal ManagementObjectCollection(IReadOnlyList<ManagementObject> objects) => _objects = objects;
 
-    public int Count => _objects.Count;
-
-    public ManagementObjectEnumerator GetEnumerator() => new(_objects);
+    /// <summary>
+    /// Typed, so <c>foreach (var item in …)</c> can read the items' properties.
+    /// </summary>
+    public IEnumerator<ManagementObject> GetEnumerator() => _objects.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     public void Dispose()
     {
-    }
-
-    public class ManagementObjectEnumerator : IEnumerator
-    {
-        private readonly IReadOnlyList<ManagementObject> _objects;
-        private int _index = -1;
-
-        internal ManagementObjectEnumerator(IReadOnlyList<ManagementObject> objects) => _objects = objects;
-
-        public ManagementBaseObject Current => _objects[_index];
-
-        object IEnumerator.Current => Current;
-
-        public bool MoveNext() => ++_index < _objects.Count;
-
-        public void Reset() => _index = -1;
     }
 }

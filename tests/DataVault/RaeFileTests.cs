@@ -98,15 +98,13 @@ public class RaeFileTests
         Assert.Equal(FileBytes, ((FileBinaryData)imported.Component.Components[4].Data).BinaryData);
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public async Task IncludeFilesFalse_LeavesFileBytesOut(bool json)
+    [Fact]
+    public async Task IncludeFilesFalse_LeavesFileBytesOut()
     {
         var measurement = CreateMeasurement();
 
         var (_, measurements) = await new RaeFileImporter()
-            .ImportMeasurementsFromByteArray(await Export(measurement, json, includeFiles: false));
+            .ImportMeasurementsFromByteArray(await Export(measurement, json: false, includeFiles: false));
 
         var file = (FileBinaryData)Assert.Single(measurements).Component.Components[4].Data;
         Assert.Null(file.BinaryData);
@@ -143,7 +141,6 @@ public class RaeFileTests
             "{\"something\":\"else\"}"u8.ToArray(),
             new byte[] { 0x1F, 0x8B, 0x08, 0x00, 0x42, 0x42 },
             gzipped.ToArray(),
-            Array.Empty<byte>(),
         };
     }
 

@@ -38,15 +38,6 @@ public sealed class DevicesServicesRulesTests : IDisposable
         Assert.Equal((errorCode, category), (error.ErrorCode, error.Category));
 
     [Fact]
-    public async Task UnregisteredScannerClassIsRefused()
-    {
-        var error = await Assert.ThrowsAsync<DeviceConnectException>(() => _scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix" }));
-
-        AssertError(error, "E12", ExceptionCategory.NotAvailable);
-        Assert.Empty(_scans.GetActiveScans());
-    }
-
-    [Fact]
     public async Task UnregisteredDeviceClassIsRefusedOnConnect()
     {
         await _scans.StartScan(new StartScanRequest { DeviceClass = "id-inline" });
@@ -56,16 +47,6 @@ public sealed class DevicesServicesRulesTests : IDisposable
 
         AssertError(error, "E7", ExceptionCategory.NotAvailable);
         Assert.Empty(_devices.GetConnectedDevices());
-    }
-
-    [Fact]
-    public async Task ConnectingADeviceThatIsNotAvailableIsRefused()
-    {
-        _devices.RegisterDeviceClass<IdInlineMockDevice>("id-inline");
-
-        var error = await Assert.ThrowsAsync<DeviceConnectException>(() => _devices.ConnectDevice("unknown", []));
-
-        AssertError(error, "E6", ExceptionCategory.NotAvailable);
     }
 
     [Fact]

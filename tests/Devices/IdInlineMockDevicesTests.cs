@@ -68,7 +68,7 @@ public sealed class IdInlineMockDevicesTests : IDisposable
         var triggers = (await device.GetMeasurementTriggers()).ToList();
         Assert.Equal(["tare", "measure"], triggers.Select(t => t.Identifier));
         Assert.Equal(["align", "expose", "includeAttachments"], triggers[1].Parameters.Select(p => p.Key));
-        Assert.All(triggers[1].Parameters, p => Assert.Equal(DeviceOperationParameterTypes.Bool, p.Type));
+        Assert.All(triggers[1].Parameters, p => Assert.Equal(DeviceOperationParameterTypes.Boolean, p.Type));
     }
 
     [Fact]

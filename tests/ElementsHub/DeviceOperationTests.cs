@@ -24,9 +24,6 @@ public class DeviceOperationTests(ServiceFixture service) : IClassFixture<Servic
             if (expected is null) Assert.Empty(identifiers);
             else Assert.Contains(expected, identifiers);
         }
-
-        using var notConnected = await service.Client.GetAsync("v1/devices/no-such-device/commands");
-        await DeviceSteps.AssertErrorAsync(notConnected, HttpStatusCode.NotFound, "E5");
     }
 
     [Fact]
@@ -48,5 +45,8 @@ public class DeviceOperationTests(ServiceFixture service) : IClassFixture<Servic
 
         using var unknown = await service.Client.PostAsJsonAsync($"v1/devices/{identifier}/calibrations", new { calibrationKey = "noSuchCalibration" });
         await DeviceSteps.AssertErrorAsync(unknown, HttpStatusCode.NotFound, "E28");
+
+        using var notConnected = await service.Client.GetAsync("v1/devices/no-such-device/commands");
+        await DeviceSteps.AssertErrorAsync(notConnected, HttpStatusCode.NotFound, "E5");
     }
 }

@@ -116,20 +116,7 @@ public static class DeviceSteps
     /// <summary>
     /// The aesthetix-mock.rae that part 001 ships.
     /// </summary>
-    private static string FindMockFile([CallerFilePath] string sourceFile = "")
-    {
-        for (var directory = new DirectoryInfo(Path.GetDirectoryName(sourceFile)!); directory is not null; directory = directory.Parent)
-        {
-            var part = Path.Combine(directory.FullName, "001_JalsavoSdkDevicesAesthetixBusine");
-            if (Directory.Exists(part))
-            {
-                return Directory.GetFiles(part, "aesthetix-mock.rae", SearchOption.AllDirectories)
-                    .OrderBy(path => path.Contains($"{Path.DirectorySeparatorChar}bin{Path.DirectorySeparatorChar}") ||
-                                     path.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}"))
-                    .First();
-            }
-        }
-
-        throw new FileNotFoundException("aesthetix-mock.rae of 001 not found.");
-    }
+    private static string FindMockFile([CallerFilePath] string sourceFile = "") =>
+        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile)!, "..", "..",
+            "001_JalsavoSdkDevicesAesthetixBusine", "data", "aesthetix-mock.rae"));
 }

@@ -2,7 +2,6 @@
 //
 // Usage (xunit class fixture; one program per test class):
 //     public class MyTests(ServiceFixture service) : IClassFixture<ServiceFixture> { ... }
-//     (RealDevicesServiceFixture is the same with --UseMockDevices false.)
 //
 // API
 //     HttpClient  Client          client on BaseAddress; does NOT follow redirects (test 302s directly).
@@ -13,7 +12,6 @@
 //     string      AppDataDirectory RootDirectory/appdata - the program's local app data (XDG_DATA_HOME /
 //                                 LOCALAPPDATA of the child), so its own log file and the default devices
 //                                 data/log folders of AppService.Initialize land below it, not in the user's home.
-//     bool        UseMockDevices  the value passed as --UseMockDevices.
 //     string      ProgramPath     the Jalsavo.ElementsHub.dll that runs (set by InitializeAsync).
 //     string      Output          everything the program wrote to stdout/stderr so far.
 //     Task<int>   StopAsync()     stops the program as Ctrl+C does (SIGINT; Kill on Windows), waits for it to end
@@ -21,7 +19,7 @@
 //     object?     CreateLifecycleSettings() the {dataDirectory, logDirectory} body for lifecycle/initialize.
 //
 // The program run is the built Jalsavo.ElementsHub.dll of 005 (bin/<Debug|Release>/net10.0, built by the tests
-// project's reference to 005), started with `dotnet <dll> --urls http://127.0.0.1:<port> --UseMockDevices <bool>`
+// project's reference to 005), started with `dotnet <dll> --urls http://127.0.0.1:<port> --UseMockDevices true`
 // in 005's project folder, which is the content root `dotnet run --project 005_JalsavoElementsHub` uses
 // (appsettings.json, wwwroot).
 using System.Diagnostics;
@@ -45,13 +43,8 @@ public class ServiceFixture : IAsyncLifetime
     private Process? _process;
     private int? _exitCode;
 
-    public ServiceFixture() : this(true)
+    public ServiceFixture()
     {
-    }
-
-    protected ServiceFixture(bool useMockDevices)
-    {
-        UseMockDevices = useMockDevices;
         RootDirectory = Path.Combine(Path.GetTempPath(), "elementshub-tests-" + Guid.NewGuid().ToString("N"));
         DataDirectory = Path.Combine(RootDirectory, "data");
         LogDirectory = Path.Combine(RootDirectory, "logs");
@@ -64,7 +57,6 @@ public class ServiceFixture : IAsyncLifetime
         };
     }
 
-    public bool UseMockDevices { get; }
     public Uri BaseAddress { get; }
     public HttpClient Client { get; }
     public string RootDirectory { get; }
@@ -96,7 +88,7 @@ public class ServiceFixture : IAsyncLifetime
         startInfo.ArgumentList.Add("--urls");
         startInfo.ArgumentList.Add(BaseAddress.ToString().TrimEnd('/'));
         startInfo.ArgumentList.Add("--UseMockDevices");
-        startInfo.ArgumentList.Add(UseMockDevices ? "true" : "false");
+        startInfo.ArgumentList.Add("true");
         startInfo.Environment["XDG_DATA_HOME"] = AppDataDirectory;
         startInfo.Environment["LOCALAPPDATA"] = AppDataDirectory;
         startInfo.Environment.Remove("ASPNETCORE_URLS");
@@ -239,14 +231,4 @@ public class ServiceFixture : IAsyncLifetime
 
     [DllImport("libc", SetLastError = true)]
     private static extern int kill(int pid, int sig);
-}
-
-/// <summary>
-/// Runs the ElementsHub program with the real device classes (--UseMockDevices false).
-/// </summary>
-public class RealDevicesServiceFixture : ServiceFixture
-{
-    public RealDevicesServiceFixture() : base(false)
-    {
-    }
 }

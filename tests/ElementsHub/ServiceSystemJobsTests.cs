@@ -73,17 +73,21 @@ public class ServiceSystemJobsTests(ServiceFixture service) : IClassFixture<Serv
     }
 
     [Fact]
-    public async Task LifecycleInitializeCreatesTheFoldersAndShutdownAnswers()
+    public async Task LifecycleInitializeCreatesTheFoldersAndShutdownStopsScansAndClearsFoundDevices()
     {
         using var initialize = await service.Client.PostAsJsonAsync("/v1/lifecycle/initialize", service.CreateLifecycleSettings());
         Assert.Equal(HttpStatusCode.OK, initialize.StatusCode);
         Assert.Equal("Initialization complete.", await initialize.Content.ReadAsStringAsync());
         Assert.True(Directory.Exists(service.DataDirectory));
         Assert.True(Directory.Exists(service.LogDirectory));
+        await service.FindAsync("id-inline");
+        await service.SendAsync(HttpMethod.Post, "v1/device-scans", new { deviceClass = "id-inline" });
 
         using var shutdown = await service.Client.PostAsync("/v1/lifecycle/shutdown", null);
         Assert.Equal(HttpStatusCode.OK, shutdown.StatusCode);
         Assert.Equal("Service shutdown complete.", await shutdown.Content.ReadAsStringAsync());
+        Assert.Empty((await service.SendAsync(HttpMethod.Get, "v1/device-scans")).EnumerateArray());
+        Assert.Empty((await service.SendAsync(HttpMethod.Get, "v1/available-devices")).EnumerateArray());
     }
 
     [Fact]

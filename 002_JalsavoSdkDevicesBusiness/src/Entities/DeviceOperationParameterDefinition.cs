@@ -62,8 +62,4 @@ public enum DeviceOperationParameterTypes
     /// List of string values.
     /// </summary>
     StringList,
-    /// <summary>
-    /// Bool value.
-    /// </summary>
-    Bool,
 }

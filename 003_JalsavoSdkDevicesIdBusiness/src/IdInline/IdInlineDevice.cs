@@ -245,9 +245,9 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
             {
                 Identifier = "measure", Title = "IdInline Trigger", Category = "Measurement", Parameters =
                 [
-                    new DeviceOperationParameterDefinition { Key = "align", Type = DeviceOperationParameterTypes.Bool, Description = "Auto align before measurement" },
-                    new DeviceOperationParameterDefinition { Key = "expose", Type = DeviceOperationParameterTypes.Bool, Description = "Auto expose before measurement" },
-                    new DeviceOperationParameterDefinition { Key = "includeAttachments", Type = DeviceOperationParameterTypes.Bool, Description = "Specify whether to include the attachments, such as images." },
+                    new DeviceOperationParameterDefinition { Key = "align", Type = DeviceOperationParameterTypes.Boolean, Description = "Auto align before measurement" },
+                    new DeviceOperationParameterDefinition { Key = "expose", Type = DeviceOperationParameterTypes.Boolean, Description = "Auto expose before measurement" },
+                    new DeviceOperationParameterDefinition { Key = "includeAttachments", Type = DeviceOperationParameterTypes.Boolean, Description = "Specify whether to include the attachments, such as images." },
                 ]
             }
         }).AsEnumerable());

@@ -1,13 +1,3 @@
-// What this converter produces (the Aesthetix mock's RAE file is shaped the same way):
-//   root: Name "Aesthetix Result", Type Composite, Source = MeasurementSource with DeviceIdentifier = the instrument's
-//   serial number, and in Components, in this order:
-//   - one component per metric the kernel sent, named by its key (e.g. "gloss"): a number as Single with
-//     SingleMeasurementData double, a text or flag as Single with its string or bool, a list as Array with double[]
-//     (all numbers) or object[], a nested object as Composite with its members as child components in the same way;
-//   - "measurement_area" (Array, PointInt[] of two corners) and "spot_center" (Single, PointInt), when sent;
-//   - one component per image received, named by the kernel's image name (e.g. "Hdr_Image", "sparkle_reduced_0"):
-//     Type File, FileBinaryData with the PNG bytes, MimeType "image/png", FileIdentifier = the image name.
-
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json.Linq;
 using Jalsavo.DataVault.Entities.Business.Measurements;
@@ -18,6 +8,17 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Kernel.Models.Converters;
 /// <summary>
 /// Converts the kernel's measurement result to a DataVault measurement component.
 /// </summary>
+/// <remarks>
+/// The root is named "Aesthetix Result", of Type Composite, with Source = MeasurementSource whose DeviceIdentifier
+/// is the instrument's serial number (the Aesthetix mock's RAE file is shaped the same way). Its Components, in
+/// this order:
+/// - one component per metric the kernel sent, named by its key (e.g. "gloss"): a number as Single with
+///   SingleMeasurementData double, a text or flag as Single with its string or bool, a list as Array with double[]
+///   (all numbers) or object[], a nested object as Composite with its members as child components in the same way;
+/// - "measurement_area" (Array, PointInt[] of two corners) and "spot_center" (Single, PointInt), when sent;
+/// - one component per image received, named by the kernel's image name (e.g. "Hdr_Image", "sparkle_reduced_0"):
+///   Type File, FileBinaryData with the PNG bytes, MimeType "image/png", FileIdentifier = the image name.
+/// </remarks>
 public static class MeasurementComponentToResultConverter
 {
     /// <summary>

@@ -7,13 +7,9 @@ namespace Jalsavo.SeltaVex.Services.SystemCheck.CheckRepository;
 /// </summary>
 public interface ISystemCheck
 {
-    string Name { get; }
-
     string LocalizedName { get; set; }
 
     SystemCheckOptions? Options { get; set; }
-
-    int Identifier { get; }
 
     Task<bool> Initialize();
 
