@@ -8,10 +8,8 @@ using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesConfiguration;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
-using Jalsavo.Sdk.Devices.Business.Services.Lifecycle;
+using Jalsavo.ElementsHub.Tests.Devices;
 using Xunit;
 
 namespace Jalsavo.ElementsHub.Tests.Aesthetix;
@@ -19,27 +17,9 @@ namespace Jalsavo.ElementsHub.Tests.Aesthetix;
 /// <summary>
 /// The Aesthetix device classes registered with the SDK services as the program joins them.
 /// </summary>
-public sealed class AesthetixDevicesTests : IDisposable
+public sealed class AesthetixDevicesTests : SdkServices
 {
     private const string MockFileName = "aesthetix-mock.rae";
-
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "aesthetix-tests-" + Guid.NewGuid().ToString("N"));
-    private readonly DevicesConfigurationService _configuration = new();
-    private readonly DevicesService _devices;
-    private readonly DevicesScanService _scans;
-
-    public AesthetixDevicesTests()
-    {
-        _configuration.Initialize(Path.Combine(_root, "app"), Path.Combine(_root, "data"), Path.Combine(_root, "logs"));
-        var lifecycle = new LifecycleService(_configuration);
-        _devices = new DevicesService(lifecycle);
-        _scans = new DevicesScanService(lifecycle, _devices);
-    }
-
-    public void Dispose()
-    {
-        Directory.Delete(_root, true);
-    }
 
     /// <summary>
     /// The mock file the project ships beside part 001.

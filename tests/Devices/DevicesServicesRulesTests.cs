@@ -2,10 +2,7 @@ using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCalibration;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesConfiguration;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
-using Jalsavo.Sdk.Devices.Business.Services.Lifecycle;
 using Jalsavo.Sdk.Devices.Id.Business.IdInline;
 using Jalsavo.Sdk.Devices.Id.Business.Mock;
 using Xunit;
@@ -15,24 +12,12 @@ namespace Jalsavo.ElementsHub.Tests.Devices;
 /// <summary>
 /// The rules of the SDK's device, scan, lifecycle and calibration services.
 /// </summary>
-public sealed class DevicesServicesRulesTests : IDisposable
+public sealed class DevicesServicesRulesTests : SdkServices
 {
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "devices-rules-" + Guid.NewGuid().ToString("N"));
-    private readonly DevicesConfigurationService _configuration = new();
-    private readonly LifecycleService _lifecycle;
-    private readonly DevicesService _devices;
-    private readonly DevicesScanService _scans;
-
     public DevicesServicesRulesTests()
     {
-        _configuration.Initialize(Path.Combine(_root, "app"), Path.Combine(_root, "data"), Path.Combine(_root, "logs"));
-        _lifecycle = new LifecycleService(_configuration);
-        _devices = new DevicesService(_lifecycle);
-        _scans = new DevicesScanService(_lifecycle, _devices);
         _scans.RegisterDeviceScanner<IdInlineMockDeviceScanner>("id-inline");
     }
-
-    public void Dispose() => Directory.Delete(_root, true);
 
     private static void AssertError(DeviceException error, string errorCode, ExceptionCategory category) =>
         Assert.Equal((errorCode, category), (error.ErrorCode, error.Category));

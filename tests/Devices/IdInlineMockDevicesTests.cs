@@ -5,11 +5,8 @@ using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCalibration;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesConfiguration;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesImageStreaming;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
-using Jalsavo.Sdk.Devices.Business.Services.Lifecycle;
 using Jalsavo.Sdk.Devices.Id.Business.Mock;
 using Xunit;
 
@@ -19,27 +16,15 @@ namespace Jalsavo.ElementsHub.Tests.Devices;
 /// The IdInline mock scanner and device registered with the SDK services under "id-inline", as the
 /// program joins them.
 /// </summary>
-public sealed class IdInlineMockDevicesTests : IDisposable
+public sealed class IdInlineMockDevicesTests : SdkServices
 {
     private const string DeviceClass = "id-inline";
 
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "devices-tests-" + Guid.NewGuid().ToString("N"));
-    private readonly DevicesConfigurationService _configuration = new();
-    private readonly LifecycleService _lifecycle;
-    private readonly DevicesService _devices;
-    private readonly DevicesScanService _scans;
-
     public IdInlineMockDevicesTests()
     {
-        _configuration.Initialize(Path.Combine(_root, "app"), Path.Combine(_root, "data"), Path.Combine(_root, "logs"));
-        _lifecycle = new LifecycleService(_configuration);
-        _devices = new DevicesService(_lifecycle);
-        _scans = new DevicesScanService(_lifecycle, _devices);
         _scans.RegisterDeviceScanner<IdInlineMockDeviceScanner>(DeviceClass);
         _devices.RegisterDeviceClass<IdInlineMockDevice>(DeviceClass);
     }
-
-    public void Dispose() => Directory.Delete(_root, true);
 
     private async Task<AvailableDevice> Scan()
     {
