@@ -1395,9 +1395,6 @@ public partial class AesthetixKernelCommunications
     /// </summary>
     private void ProcessImageCommunicationsCommand(string identifier, byte[] input)
     {
-        // The condition is tested on this snapshot, but the assignments below go through
-        // LastAesthetixResult. A START arriving between the two puts the image on the newer
-        // result.
         var lastResult = LastAesthetixResult;
 
         // Result images are stored only when both LED lists hold exactly seven slots, because the
@@ -1421,8 +1418,8 @@ public partial class AesthetixKernelCommunications
                     // Frozen so that WPF can use the bitmap on the UI thread even though it was
                     // made on this worker thread.
                     scratchImage.Freeze();
-                    LastAesthetixResult.ScratchImage = scratchImage;
-                    LastAesthetixResult.ScratchImage.Freeze();
+                    lastResult.ScratchImage = scratchImage;
+                    lastResult.ScratchImage.Freeze();
 
                     break;
 
@@ -1437,9 +1434,9 @@ public partial class AesthetixKernelCommunications
                     }
 
                     scratchOverlay.Freeze();
-                    LastAesthetixResult.ScratchOverlay = scratchOverlay;
+                    lastResult.ScratchOverlay = scratchOverlay;
 
-                    LastAesthetixResult.ScratchOverlay.Freeze();
+                    lastResult.ScratchOverlay.Freeze();
 
                     break;
 
@@ -1454,9 +1451,9 @@ public partial class AesthetixKernelCommunications
                     }
 
                     scratchHorizontalOverlayPalette.Freeze();
-                    LastAesthetixResult.ScratchHorizontalOverlay = scratchHorizontalOverlayPalette;
+                    lastResult.ScratchHorizontalOverlay = scratchHorizontalOverlayPalette;
 
-                    LastAesthetixResult.ScratchHorizontalOverlay.Freeze();
+                    lastResult.ScratchHorizontalOverlay.Freeze();
 
                     break;
 
@@ -1471,9 +1468,9 @@ public partial class AesthetixKernelCommunications
                     }
 
                     scratchVerticalOverlayPalette.Freeze();
-                    LastAesthetixResult.ScratchVerticalOverlay = scratchVerticalOverlayPalette;
+                    lastResult.ScratchVerticalOverlay = scratchVerticalOverlayPalette;
 
-                    LastAesthetixResult.ScratchVerticalOverlay.Freeze();
+                    lastResult.ScratchVerticalOverlay.Freeze();
 
                     break;
 
@@ -1493,9 +1490,9 @@ public partial class AesthetixKernelCommunications
 
                     surfaceImage.Freeze();
 
-                    LastAesthetixResult.SurfaceImage = surfaceImage;
+                    lastResult.SurfaceImage = surfaceImage;
 
-                    LastAesthetixResult.SurfaceImage.Freeze();
+                    lastResult.SurfaceImage.Freeze();
 
                     break;
 
@@ -1510,9 +1507,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleAlbedoImage.Freeze();
 
-                    LastAesthetixResult.SparkleAlbedoImage = sparkleAlbedoImage;
+                    lastResult.SparkleAlbedoImage = sparkleAlbedoImage;
 
-                    LastAesthetixResult.SparkleAlbedoImage.Freeze();
+                    lastResult.SparkleAlbedoImage.Freeze();
 
                     break;
 
@@ -1527,9 +1524,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage0.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[0] = sparkleReducedImage0;
+                    lastResult.LedSparkleImages[0] = sparkleReducedImage0;
 
-                    LastAesthetixResult.LedSparkleImages[0]?.Freeze();
+                    lastResult.LedSparkleImages[0]?.Freeze();
 
                     break;
                 case "<sparkle_reduced_1>":
@@ -1543,9 +1540,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage1.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[1] = sparkleReducedImage1;
+                    lastResult.LedSparkleImages[1] = sparkleReducedImage1;
 
-                    LastAesthetixResult.LedSparkleImages[1]?.Freeze();
+                    lastResult.LedSparkleImages[1]?.Freeze();
 
                     break;
                 case "<sparkle_reduced_2>":
@@ -1559,9 +1556,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage2.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[2] = sparkleReducedImage2;
+                    lastResult.LedSparkleImages[2] = sparkleReducedImage2;
 
-                    LastAesthetixResult.LedSparkleImages[2]?.Freeze();
+                    lastResult.LedSparkleImages[2]?.Freeze();
 
                     break;
 
@@ -1576,9 +1573,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage3.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[3] = sparkleReducedImage3;
+                    lastResult.LedSparkleImages[3] = sparkleReducedImage3;
 
-                    LastAesthetixResult.LedSparkleImages[3]?.Freeze();
+                    lastResult.LedSparkleImages[3]?.Freeze();
 
                     break;
                 case "<sparkle_reduced_4>":
@@ -1592,9 +1589,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage4.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[4] = sparkleReducedImage4;
+                    lastResult.LedSparkleImages[4] = sparkleReducedImage4;
 
-                    LastAesthetixResult.LedSparkleImages[4]?.Freeze();
+                    lastResult.LedSparkleImages[4]?.Freeze();
 
                     break;
 
@@ -1609,9 +1606,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage5.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[5] = sparkleReducedImage5;
+                    lastResult.LedSparkleImages[5] = sparkleReducedImage5;
 
-                    LastAesthetixResult.LedSparkleImages[5]?.Freeze();
+                    lastResult.LedSparkleImages[5]?.Freeze();
 
                     break;
 
@@ -1626,9 +1623,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleReducedImage6.Freeze();
 
-                    LastAesthetixResult.LedSparkleImages[6] = sparkleReducedImage6;
+                    lastResult.LedSparkleImages[6] = sparkleReducedImage6;
 
-                    LastAesthetixResult.LedSparkleImages[6]?.Freeze();
+                    lastResult.LedSparkleImages[6]?.Freeze();
 
                     break;
 
@@ -1644,9 +1641,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage0.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[0] = sparkleOverlayImage0;
+                    lastResult.LedSparkleOverlays[0] = sparkleOverlayImage0;
 
-                    LastAesthetixResult.LedSparkleOverlays[0]?.Freeze();
+                    lastResult.LedSparkleOverlays[0]?.Freeze();
 
                     break;
 
@@ -1662,9 +1659,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage1.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[1] = sparkleOverlayImage1;
+                    lastResult.LedSparkleOverlays[1] = sparkleOverlayImage1;
 
-                    LastAesthetixResult.LedSparkleOverlays[1]?.Freeze();
+                    lastResult.LedSparkleOverlays[1]?.Freeze();
 
                     break;
 
@@ -1680,9 +1677,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage2.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[2] = sparkleOverlayImage2;
+                    lastResult.LedSparkleOverlays[2] = sparkleOverlayImage2;
 
-                    LastAesthetixResult.LedSparkleOverlays[2]?.Freeze();
+                    lastResult.LedSparkleOverlays[2]?.Freeze();
 
                     break;
                 case "<sparkle_overlay_3>":
@@ -1697,9 +1694,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage3.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[3] = sparkleOverlayImage3;
+                    lastResult.LedSparkleOverlays[3] = sparkleOverlayImage3;
 
-                    LastAesthetixResult.LedSparkleOverlays[3]?.Freeze();
+                    lastResult.LedSparkleOverlays[3]?.Freeze();
 
                     break;
                 case "<sparkle_overlay_4>":
@@ -1714,9 +1711,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage4.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[4] = sparkleOverlayImage4;
+                    lastResult.LedSparkleOverlays[4] = sparkleOverlayImage4;
 
-                    LastAesthetixResult.LedSparkleOverlays[4]?.Freeze();
+                    lastResult.LedSparkleOverlays[4]?.Freeze();
 
                     break;
 
@@ -1732,9 +1729,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage5.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[5] = sparkleOverlayImage5;
+                    lastResult.LedSparkleOverlays[5] = sparkleOverlayImage5;
 
-                    LastAesthetixResult.LedSparkleOverlays[5]?.Freeze();
+                    lastResult.LedSparkleOverlays[5]?.Freeze();
 
                     break;
 
@@ -1750,9 +1747,9 @@ public partial class AesthetixKernelCommunications
 
                     sparkleOverlayImage6.Freeze();
 
-                    LastAesthetixResult.LedSparkleOverlays[6] = sparkleOverlayImage6;
+                    lastResult.LedSparkleOverlays[6] = sparkleOverlayImage6;
 
-                    LastAesthetixResult.LedSparkleOverlays[6]?.Freeze();
+                    lastResult.LedSparkleOverlays[6]?.Freeze();
 
                     break;
 
@@ -1766,9 +1763,9 @@ public partial class AesthetixKernelCommunications
 
                     shapeImage.Freeze();
 
-                    LastAesthetixResult.ShapeImageOriginal = shapeImage;
+                    lastResult.ShapeImageOriginal = shapeImage;
 
-                    LastAesthetixResult.ShapeImageOriginal.Freeze();
+                    lastResult.ShapeImageOriginal.Freeze();
 
                     break;
 
@@ -1784,9 +1781,9 @@ public partial class AesthetixKernelCommunications
 
                     cellOverlay.Freeze();
 
-                    LastAesthetixResult.CellOverlay = cellOverlay;
+                    lastResult.CellOverlay = cellOverlay;
 
-                    LastAesthetixResult.CellOverlay.Freeze();
+                    lastResult.CellOverlay.Freeze();
 
                     break;
 
@@ -1800,9 +1797,9 @@ public partial class AesthetixKernelCommunications
 
                     hdrImageOriginal.Freeze();
 
-                    LastAesthetixResult.HdrImageOriginal = hdrImageOriginal;
+                    lastResult.HdrImageOriginal = hdrImageOriginal;
 
-                    LastAesthetixResult.HdrImageOriginal.Freeze();
+                    lastResult.HdrImageOriginal.Freeze();
 
                     break;
                 case "<Waviness_Image>":
@@ -1819,9 +1816,9 @@ public partial class AesthetixKernelCommunications
 
                     wavinessImage.Freeze();
 
-                    LastAesthetixResult.WavinessImage = wavinessImage;
+                    lastResult.WavinessImage = wavinessImage;
 
-                    LastAesthetixResult.WavinessImage.Freeze();
+                    lastResult.WavinessImage.Freeze();
 
                     break;
                 case "<Spot_Image>":
@@ -1838,9 +1835,9 @@ public partial class AesthetixKernelCommunications
 
                     spotImage.Freeze();
 
-                    LastAesthetixResult.SpotImage = spotImage;
+                    lastResult.SpotImage = spotImage;
 
-                    LastAesthetixResult.SpotImage.Freeze();
+                    lastResult.SpotImage.Freeze();
 
                     break;
 
@@ -1854,9 +1851,9 @@ public partial class AesthetixKernelCommunications
 
                     crossCutImage.Freeze();
 
-                    LastAesthetixResult.CrossCutImage = crossCutImage;
+                    lastResult.CrossCutImage = crossCutImage;
 
-                    LastAesthetixResult.CrossCutImage.Freeze();
+                    lastResult.CrossCutImage.Freeze();
 
                     break;
 
@@ -1872,9 +1869,9 @@ public partial class AesthetixKernelCommunications
 
                     crossCutFullOverlayPalette.Freeze();
 
-                    LastAesthetixResult.CrossCutFullOverlay = crossCutFullOverlayPalette;
+                    lastResult.CrossCutFullOverlay = crossCutFullOverlayPalette;
 
-                    LastAesthetixResult.CrossCutFullOverlay.Freeze();
+                    lastResult.CrossCutFullOverlay.Freeze();
 
                     break;
 
@@ -1890,9 +1887,9 @@ public partial class AesthetixKernelCommunications
 
                     crossCutFoundOverlayPalette.Freeze();
 
-                    LastAesthetixResult.CrossCutFoundOverlay = crossCutFoundOverlayPalette;
+                    lastResult.CrossCutFoundOverlay = crossCutFoundOverlayPalette;
 
-                    LastAesthetixResult.CrossCutFoundOverlay.Freeze();
+                    lastResult.CrossCutFoundOverlay.Freeze();
 
                     break;
             }
@@ -2103,9 +2100,7 @@ public partial class AesthetixKernelCommunications
             var pixelData = new byte[height * stride];
             convertedBitmap.CopyPixels(pixelData, stride, 0);
 
-            // The bitmap is declared Rgba8888 but receives Bgra32 bytes as they are, so red and
-            // blue are stored in each other's channels.
-            using var skBitmap = new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul);
+            using var skBitmap = new SKBitmap(width, height, SKColorType.Bgra8888, SKAlphaType.Premul);
             try
             {
                 nint ptr = skBitmap.GetPixels();
@@ -2489,8 +2484,8 @@ public partial class AesthetixKernelCommunications
         string? halconRoot = null;
 
         // The first subfolder of lib that contains an "h-id" file is used as the HALCON root.
-        // Folder order comes from Directory.GetDirectories; without a lib folder there is none.
-        foreach (var dir in Directory.Exists(libPath) ? Directory.GetDirectories(libPath) : [])
+        // Folder order comes from Directory.GetDirectories.
+        foreach (var dir in Directory.GetDirectories(libPath))
         {
             if (File.Exists(Path.Combine(dir, "h-id")))
             {

@@ -100,9 +100,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     IdInlineProcessing.RoiMtfData[roiCount] = MtfCalculations.Calculate_MTF(IdInlineProcessing.RoiRawData[roiCount]);
                 });
 
-                // Stores a reference to the RoiMtfData array, not a copy, so a later frame that
-                // writes into that same array changes this frame's entry too.
-                IdInlineProcessing.RoiSharpnessData[imageCount] = IdInlineProcessing.RoiMtfData;
+                IdInlineProcessing.RoiSharpnessData[imageCount] = IdInlineProcessing.RoiMtfData.ToArray();
 
                 // Waviness
                 IdInlineProcessing.RoiPosMaxData = new double[IdInlineProcessing.NumberOfIdRois][];
@@ -113,8 +111,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 });
 
                 // Waviness outlier replacement: points more than 50 from the mean are set to the
-                // current mean. That mean is recomputed after each replacement, so earlier
-                // replacements shift it.
+                // mean.
                 Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
                 {
                     var mean = IdInlineProcessing.RoiPosMaxData[roiCount].Average();
@@ -122,7 +119,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     {
                         if (IdInlineProcessing.RoiPosMaxData[roiCount][i] > mean + 50 || IdInlineProcessing.RoiPosMaxData[roiCount][i] < mean - 50)
                         {
-                            IdInlineProcessing.RoiPosMaxData[roiCount][i] = IdInlineProcessing.RoiPosMaxData[roiCount].Average();
+                            IdInlineProcessing.RoiPosMaxData[roiCount][i] = mean;
                         }
                     }
                 });

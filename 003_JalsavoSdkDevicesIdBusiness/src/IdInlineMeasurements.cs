@@ -165,17 +165,16 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                             IdInlineProcessing.RoiWavinessTareData[roiNumber] = new double[IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber].Length];
                         }
 
+                        if (taring_images != 0)
+                        {
+                            // The offset adds up how much the waviness standard deviation
+                            // changes from each image to the one before it. Image 0 has no
+                            // predecessor, so it adds nothing.
+                            tempWavinessTareOffset[roiNumber] += Math.Abs(IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber]) - IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[taring_images - 1][roiNumber]));
+                        }
+
                         for (int j = 0; j < IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber].Length; j++)
                         {
-                            if (taring_images != 0)
-                            {
-                                // The offset adds up how much the waviness standard deviation
-                                // changes from each image to the one before it. Because this runs
-                                // inside the j loop, the same difference is added once per sample
-                                // of the ROI. Image 0 has no predecessor, so it adds nothing.
-                                tempWavinessTareOffset[roiNumber] += Math.Abs(IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber]) - IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[taring_images - 1][roiNumber]));
-                            }
-
                             IdInlineProcessing.RoiWavinessTareData[roiNumber][j] += IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber][j];
                         }
                     }
@@ -183,12 +182,12 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                 for (int roiNumber = 0; roiNumber < IdInlineProcessing.NumberOfIdRois; roiNumber++)
                 {
+                    // With a single image the divisor is zero, which gives NaN or infinity rather
+                    // than an exception.
+                    tempWavinessTareOffset[roiNumber] = tempWavinessTareOffset[roiNumber] / (numberOfImages - 1);
+
                     for (int j = 0; j < IdInlineProcessing.RoiWavinessTareData[roiNumber].Length; j++)
                     {
-                        // This runs once per sample of the ROI, so the offset is divided by
-                        // (numberOfImages - 1) repeatedly, not just once. With a single image the
-                        // divisor is zero, which gives NaN or infinity rather than an exception.
-                        tempWavinessTareOffset[roiNumber] = tempWavinessTareOffset[roiNumber] / (numberOfImages - 1);
                         IdInlineProcessing.RoiWavinessTareData[roiNumber][j] = IdInlineProcessing.RoiWavinessTareData[roiNumber][j] / numberOfImages;
                     }
 

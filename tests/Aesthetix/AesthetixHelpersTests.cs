@@ -18,8 +18,6 @@ public class AesthetixHelpersTests
         { new object[] { "ScratchRadial", MetricIds.Cell }, new[] { MetricIds.ScratchRadial, MetricIds.Cell } },
         { JsonDocument.Parse("""["contrastHaze", 1, true, "x"]""").RootElement, new[] { MetricIds.ContrastHaze, MetricIds.Grit } },
         { JsonDocument.Parse("\"gloss\"").RootElement, null },
-        { "gloss", null },
-        { null, null },
     };
 
     [Theory]

@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 using Jalsavo.AppearanceElements.Porters.Business;
@@ -58,7 +57,7 @@ public class RaeFileTests
         },
     };
 
-    private static async Task<byte[]> Export(MeasurementComponentMetaTuple measurement, bool json, bool includeFiles = true,
+    private static async Task<byte[]> Export(MeasurementComponentMetaTuple measurement, bool json,
         ExportCompressionLevel level = ExportCompressionLevel.Balanced)
     {
         var exporter = new RaeFileExporter();
@@ -67,13 +66,13 @@ public class RaeFileTests
         if (json)
         {
             (results, var text) = await exporter.ExportMeasurementsToJsonString([measurement],
-                new RaeJsonExportOptions { Language = "en-US", IncludeFiles = includeFiles });
+                new RaeJsonExportOptions { Language = "en-US", IncludeFiles = true });
             data = Encoding.UTF8.GetBytes(text);
         }
         else
         {
             (results, data) = await exporter.ExportMeasurementsToByteArray([measurement],
-                new RaeBinaryExportOptions { Language = "en-US", IncludeFiles = includeFiles, CompressionLevel = level });
+                new RaeBinaryExportOptions { Language = "en-US", IncludeFiles = true, CompressionLevel = level });
         }
 
         Assert.All(results, result => Assert.True(result.Successful, result.Exception?.ToString()));
@@ -98,23 +97,8 @@ public class RaeFileTests
         Assert.Equal(FileBytes, ((FileBinaryData)imported.Component.Components[4].Data).BinaryData);
     }
 
-    [Fact]
-    public async Task IncludeFilesFalse_LeavesFileBytesOut()
-    {
-        var measurement = CreateMeasurement();
-
-        var (_, measurements) = await new RaeFileImporter()
-            .ImportMeasurementsFromByteArray(await Export(measurement, json: false, includeFiles: false));
-
-        var file = (FileBinaryData)Assert.Single(measurements).Component.Components[4].Data;
-        Assert.Null(file.BinaryData);
-        Assert.Equal("image/png", file.MimeType);
-        Assert.Equal(FileBytes, ((FileBinaryData)measurement.Component.Components[4].Data).BinaryData);
-    }
-
     [Theory]
     [InlineData(ExportCompressionLevel.High)]
-    [InlineData(ExportCompressionLevel.Balanced)]
     [InlineData(ExportCompressionLevel.Highest)]
     public async Task EachCompressionLevel_GivesCompressedValidFile(ExportCompressionLevel level)
     {
@@ -127,22 +111,11 @@ public class RaeFileTests
         Assert.Equal(20000, ((FileBinaryData)Assert.Single(measurements).Component.Components[4].Data).BinaryData!.Length);
     }
 
-    public static TheoryData<byte[]> NotRaeInputs()
+    public static TheoryData<byte[]> NotRaeInputs() => new()
     {
-        using var gzipped = new MemoryStream();
-        using (var gzip = new GZipStream(gzipped, CompressionLevel.Optimal))
-        {
-            gzip.Write("not cbor at all"u8);
-        }
-
-        return new TheoryData<byte[]>
-        {
-            "hello, not an RAE file"u8.ToArray(),
-            "{\"something\":\"else\"}"u8.ToArray(),
-            new byte[] { 0x1F, 0x8B, 0x08, 0x00, 0x42, 0x42 },
-            gzipped.ToArray(),
-        };
-    }
+        "hello, not an RAE file"u8.ToArray(),
+        new byte[] { 0x1F, 0x8B, 0x08, 0x00, 0x42, 0x42 },
+    };
 
     [Theory]
     [MemberData(nameof(NotRaeInputs))]

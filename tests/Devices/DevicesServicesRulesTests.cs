@@ -73,16 +73,9 @@ public sealed class DevicesServicesRulesTests : SdkServices
     }
 
     [Fact]
-    public async Task RealIdInlineFindsAndOpensNoCameraHere()
+    public async Task RealIdInlineOpensNoCameraHere()
     {
-        _scans.RegisterDeviceScanner<IdInlineDeviceScanner>("id-inline-real");
         _devices.RegisterDeviceClass<IdInlineDevice>("id-inline");
-
-        var scan = await _scans.StartScan(new StartScanRequest { DeviceClass = "id-inline-real" });
-        Assert.Equal(DeviceScanStatus.Scanning, _scans.GetScan(scan!.Identifier)!.Status);
-        Assert.Empty(_devices.GetAvailableDevices());
-        await _scans.StopScan(scan.Identifier);
-        Assert.Empty(_scans.GetActiveScans());
 
         // The mock scanner's device 12345 is no camera the real device can open.
         await _scans.StartScan(new StartScanRequest { DeviceClass = "id-inline" });

@@ -30,6 +30,8 @@ public class DeviceConnectTests(ServiceFixture service) : IClassFixture<ServiceF
             d => d.GetProperty("identifier").GetString() == identifier);
         Assert.InRange(DateTimeOffset.Parse(listed.GetProperty("connectTime").GetString()!), before, DateTimeOffset.UtcNow);
         Assert.Equal(serialNumber, await service.Client.GetStringAsync($"v1/devices/{identifier}/serialNumber"));
+        using var unknownProperty = await service.Client.GetAsync($"v1/devices/{identifier}/noSuchProperty");
+        await DeviceSteps.AssertErrorAsync(unknownProperty, HttpStatusCode.NotFound, "E4");
 
         Assert.True((await service.SendAsync(HttpMethod.Delete, $"v1/devices/{identifier.ToUpperInvariant()}")).GetBoolean());
         using var gone = await service.Client.GetAsync($"v1/devices/{identifier}");

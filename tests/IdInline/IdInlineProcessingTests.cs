@@ -38,6 +38,32 @@ public class IdInlineProcessingTests
     }
 
     [Fact]
+    public void GatherRoiData_KeepsEachFramesMtfAndSetsWavinessOutliersToTheMean()
+    {
+        const int width = 128, height = 8;
+        IdInlineProcessing.CameraWidth = IdInlineProcessing.RoiWidth = IdInlineProcessing.SampleSize = width;
+        IdInlineProcessing.RoiHeight = height;
+        IdInlineProcessing.RoiRawData = new int[7][];
+        IdInlineProcessing.RoiEsfData = new double[7][,];
+        IdInlineProcessing.RoiMtfData = new double[7][];
+        IdInlineProcessing.RoiSharpnessData = new double[2][][];
+        var device = new IdtxDevice { RoiLocations = Enumerable.Range(0, 7).Select(_ => new[] { 0, 0, 1 }).ToArray() };
+        // Rows 6 and 7 have their edge 80 pixels to the right of the others: both are waviness outliers.
+        int[] Frame(int edge) => Enumerable.Range(0, width * height)
+            .Select(i => i % width >= edge + (i / width >= 6 ? 80 : 0) ? 1000 : 100).ToArray();
+
+        IdInlineCalculations.GatherRoiData(Frame(25), 0, device);
+        var firstMtf = IdInlineProcessing.RoiMtfData[0];
+        var positions = IdInlineProcessing.RoiPosMaxData[0];
+        IdInlineCalculations.GatherRoiData(Frame(30), 1, device);
+
+        Assert.Same(firstMtf, IdInlineProcessing.RoiSharpnessData[0][0]);
+        Assert.NotSame(firstMtf, IdInlineProcessing.RoiSharpnessData[1][0]);
+        Assert.Equal(positions[6], positions[7]);
+        Assert.Equal((6 * 24 + 2 * 104) / 8.0, positions[7], 6);
+    }
+
+    [Fact]
     public void Sharpness_IsFullForTheTaredEdgeAndLowerForABlurredOne()
     {
         const int width = 64, height = 16;

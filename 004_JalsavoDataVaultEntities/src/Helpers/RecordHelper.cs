@@ -56,8 +56,7 @@ public static class RecordHelper
         {
             var otherProperty = otherProperties.FirstOrDefault(p => p.Name == selfProperty.Name);
 
-            // The write check is made on the source property, not on the property being set.
-            if (otherProperty == null || !otherProperty.CanWrite) continue;
+            if (otherProperty == null || !selfProperty.CanWrite) continue;
 
             var otherValue = otherProperty.GetValue(other);
             selfProperty.SetValue(self, otherValue);

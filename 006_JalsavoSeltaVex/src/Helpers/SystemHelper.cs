@@ -16,19 +16,16 @@ public static class SystemHelper
             // Try to query the operating system for the company name
             using var searcher = new ManagementObjectSearcher("SELECT Organization FROM Win32_OperatingSystem");
             using var results = searcher.Get();
-            // The ?? "unknown" fallback makes this non-empty, so when WMI answers without a value,
-            // "unknown" is returned and the registry is never consulted; an empty organization
-            // string still falls through.
             var organization = results
                 .Cast<ManagementObject>()
-                .FirstOrDefault()?["Organization"]?.ToString() ?? "unknown";
+                .FirstOrDefault()?["Organization"]?.ToString();
             
             // If the query retrieved an actual value, ship it.
             if (!string.IsNullOrEmpty(organization)) return organization;
         }
         catch (Exception) {}
         
-        // Reached only when the WMI query throws or returns an empty string.
+        // Reached when the WMI query throws or returns no value.
         try
         { 
             // If the operating system could not be interrogated, use the official unaltered registry.

@@ -135,7 +135,7 @@ public class DevicesService : IDevicesService
         device.Identifier = identifier;
         device.DeviceClass = availableDevice.DeviceClass;
         device.SerialNumber = availableDevice.SerialNumber;
-        device.SerialNumbers = availableDevice.SerialNumbers;
+        device.SerialNumbers ??= availableDevice.SerialNumbers;
         device.ConnectTime = DateTimeOffset.UtcNow;
 
         // Added to the connected list only after Connect succeeds, so a throwing Connect leaves

@@ -98,6 +98,7 @@ public class DevicesScanService : IDevicesScanService
         catch (DeviceException)
         {
             UnregisterScannerEvents(scanner);
+            _activeScans = _activeScans.Remove(newScan.Identifier);
             throw;
         }
 

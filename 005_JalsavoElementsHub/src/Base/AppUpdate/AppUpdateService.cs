@@ -76,6 +76,7 @@ public class AppUpdateService : IAppUpdateService
 
             RLog.Info("App updates: Checking for updates...");
             this.NewVersion = await _updateManager!.CheckForUpdatesAsync();
+            this.UpdateAvailable = this.NewVersion is not null;
 
             if (this.NewVersion is null)
             {
@@ -86,9 +87,6 @@ public class AppUpdateService : IAppUpdateService
 
                 return false;
             }
-
-            // Never reset to false, even if a later check finds nothing.
-            this.UpdateAvailable = true;
 
             // If a new update was found, reset the downloaded flag.
             if (oldUpdateInfo?.TargetFullRelease.Version != this.NewVersion.TargetFullRelease.Version)

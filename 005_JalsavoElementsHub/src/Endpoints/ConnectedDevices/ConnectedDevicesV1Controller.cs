@@ -95,7 +95,7 @@ public class ConnectedDevicesV1Controller : ControllerBase
             PropertyHelpers.GetPropertyCaseInsensitive(connectedDevice.GetType(), propertyName);
         if (prop is null)
         {
-            return new ApiNotFound(ErrorCodes.E5ConnectedDeviceNotFound,
+            return new ApiNotFound(ErrorCodes.E4DevicePropertyNotFound,
                 $"Device property \"{propertyName}\" for device \"{deviceIdLowerInv}\" not found.");
         }
 
