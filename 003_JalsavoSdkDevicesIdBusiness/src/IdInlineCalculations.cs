@@ -110,8 +110,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     IdInlineProcessing.RoiPosMaxData[roiCount] = MtfCalculations.CalculatePosMax(IdInlineProcessing.RoiEsfData[roiCount]);
                 });
 
-                // Waviness outlier replacement: points more than 50 from the mean are set to the
-                // mean.
+                // Waviness outlier replacement: points more than 50 from the mean are set to it.
                 Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
                 {
                     var mean = IdInlineProcessing.RoiPosMaxData[roiCount].Average();
