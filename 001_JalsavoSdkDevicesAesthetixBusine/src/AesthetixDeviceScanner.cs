@@ -80,11 +80,9 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
 
             try
             {
-                // Becomes true as soon as the kernel has started; the wait for hardware continues
-                // in the background after this returns.
-                _isScanning = await StartScanImplementation();
-
-                return _isScanning;
+                // True as soon as the kernel has started; the wait for hardware continues in the
+                // background after this returns and clears the flag itself.
+                return await StartScanImplementation();
             }
             catch (Exception ex)
             {
@@ -148,7 +146,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
 
             // Not awaited: the caller gets true right away and DeviceFound fires later from the
             // background wait.
-            AsyncHelper.RunAndForget(WaitForDevice());
+            AsyncHelper.RunAndForget(Task.Run(WaitForDevice));
 
             return true;
         }

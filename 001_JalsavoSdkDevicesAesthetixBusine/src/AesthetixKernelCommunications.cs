@@ -270,6 +270,9 @@ public partial class AesthetixKernelCommunications
 
             var imageEndpoint = new IPEndPoint(IPAddress.Parse(KernelAddress), _kernelImagePort);
 
+            // The sockets of an earlier start are released before new ones replace them.
+            _kernelMainSocket?.Dispose();
+            _kernelImageSocket?.Dispose();
             _kernelMainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             _kernelImageSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
@@ -656,7 +659,12 @@ public partial class AesthetixKernelCommunications
 
                 if (received)
                 {
-                    socket.EndReceive(nodata);
+                    // No byte means the kernel closed the socket, which ends the loop.
+                    if (socket.EndReceive(nodata) == 0)
+                    {
+                        break;
+                    }
+
                     //Process the start sequence
 
                     switch ((char)StateNoData.SBuffer[0])
@@ -731,8 +739,8 @@ public partial class AesthetixKernelCommunications
                             var recv = 0;
                             Data = new StateObject(dataLength);
                             // Reads until the announced length is filled, because one receive may
-                            // return fewer bytes. Each wait is at most 3 s; a wait that runs out
-                            // ends the read.
+                            // return fewer bytes. Each wait is at most 3 s; a wait that runs out, or
+                            // a closed socket, ends the read.
                             while (recv < dataLength)
                             {
                                 var ret = socket.BeginReceive(Data.SBuffer, recv, dataLength - recv,
@@ -742,7 +750,13 @@ public partial class AesthetixKernelCommunications
                                     break;
                                 }
 
-                                recv += socket.EndReceive(ret);
+                                var count = socket.EndReceive(ret);
+                                if (count == 0)
+                                {
+                                    break;
+                                }
+
+                                recv += count;
                             }
 
                             running = true;
@@ -777,8 +791,8 @@ public partial class AesthetixKernelCommunications
 
     /// <summary>
     /// Runs on its own worker thread for each frame, so several calls may run at the same time and
-    /// touch LastAesthetixResult together. Exceptions are logged and not rethrown, except in the
-    /// camera-error branch, which only raises an event.
+    /// touch LastAesthetixResult together. Exceptions are logged and not rethrown; the camera-error
+    /// branch and device errors raise CommunicationError.
     /// </summary>
     private async Task ProcessCommunicationsCommand(ROI_Packet inputPacket, byte[] inputData)
     {
@@ -1288,6 +1302,12 @@ public partial class AesthetixKernelCommunications
         catch (Exception e)
         {
             RLog.Error(e, "Communications error in communications command tree.");
+            // A device error here (a failed licence update or kernel restart) leaves the kernel
+            // down, so the waiting callers are told.
+            if (e is DeviceException)
+            {
+                CommunicationError?.Invoke(this, e);
+            }
         }
     }
 
@@ -1358,8 +1378,8 @@ public partial class AesthetixKernelCommunications
                     if (!await licenseUpdater.DownloadLatestLicenseFile(_halconLicenseFile))
                     {
                         // Thrown from inside a worker-thread handler. The caught exception is
-                        // logged by ProcessCommunicationsCommand and never reaches the caller of
-                        // StartKernel.
+                        // logged by ProcessCommunicationsCommand and raised as CommunicationError;
+                        // it never reaches the caller of StartKernel.
                         throw new DeviceConnectException(AesthetixErrorCodes.E33UnableToUpdateLicense,
                             "Unable to update hardware license. Download did not succeed. Please check your internet connection and try again.",
                             ExceptionCategory.Configuration);
@@ -2397,6 +2417,7 @@ public partial class AesthetixKernelCommunications
             while (_kernelHasBeenStartedOnce && aesProcesses.Count > 0 && stopwatch.ElapsedMilliseconds < 20000)
             {
                 await Task.Delay(100);
+                aesProcesses.ForEach(p => p.Dispose());
                 aesProcesses = Process.GetProcessesByName("Aesthetix").ToList();
             }
 
@@ -2409,6 +2430,8 @@ public partial class AesthetixKernelCommunications
                     Console.WriteLine($"Killing {p.ProcessName} ({p.Id})...");
                     p.Kill();
                 }
+
+                p.Dispose();
             }
         }
         catch (Exception)
@@ -2571,7 +2594,7 @@ public partial class AesthetixKernelCommunications
             if (startedStopwatch.ElapsedMilliseconds >= 300000)
             {
                 RLog.Error($"Kernel start timeout after {startedStopwatch.ElapsedMilliseconds}ms.");
-                KernelProcess.Kill();
+                KernelProcess?.Kill();
                 throw new DeviceConnectException(AesthetixErrorCodes.E32KernelStartTimeout,
                     $"The kernel did not start within the allotted time.",
                     ExceptionCategory.Timeout);

@@ -11,7 +11,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         /// <summary> A measurement was asked for on a device configuration without ROI locations. </summary>
         E22NoRoiLocationsSet,
 
-        /// <summary> A calculation step found the buffers of an earlier step missing. </summary>
+        /// <summary> A calculation step found the buffers of an earlier step missing, or could not fill its own. </summary>
         E23MeasurementDataMissing,
 
         /// <summary> No camera frame came after several retries. </summary>

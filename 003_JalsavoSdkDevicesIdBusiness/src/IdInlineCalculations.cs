@@ -123,8 +123,10 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     }
                 });
             }
-            catch
-            {}
+            catch (Exception e)
+            {
+                throw new DeviceMeasureException(ErrorCodes.E23MeasurementDataMissing, "GatherRoiData: the ID ROI data could not be gathered.", e, ExceptionCategory.Measurement);
+            }
         }
 
         public static void GatherTransmissionData(int[] inputBuffer, int imageCount, IdtxDevice currentDevice)
@@ -164,9 +166,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     }
                 });
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                throw new DeviceMeasureException(ErrorCodes.E23MeasurementDataMissing, "GatherTransmissionData: the transmission ROI data could not be gathered.", e, ExceptionCategory.Measurement);
             }
         }
 
@@ -444,8 +446,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                         }
                     }
 
-                    // lower becomes the first point whose y exceeds the raw value; it stays 0 when
-                    // none does, and then the first segment is used to extrapolate.
+                    // lower becomes the first point whose y exceeds the raw value; it stays the last
+                    // point when none does, and then the last segment is used to extrapolate.
+                    lower = j - 1;
                     for (var i = 0; i < j; i++)
                     {
                         values[i] = IdInlineProcessing.RoiRawIdPercentages[imageCount][roiCount] -

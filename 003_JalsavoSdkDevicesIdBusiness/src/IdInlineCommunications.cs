@@ -137,9 +137,13 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
         public static void StopCamera()
         {
-            _activeCameraStream?.Abort();
+            // Taken so that a grab running on another thread ends before the stream goes away.
+            lock (_imageGrabLockObject)
+            {
+                _activeCameraStream?.Abort();
 
-            CloseCamera();
+                CloseCamera();
+            }
         }
 
         private static void CloseCamera()
@@ -177,10 +181,11 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             lock (_imageGrabLockObject)
             {
                 int retryCount = 10;
-                var waitTime = new TimeSpan(0, 0, 0, 0, (int)(1000 / _cameraFrameRate.Value * 3));
 
                 try
                 {
+                    var waitTime = new TimeSpan(0, 0, 0, 0, (int)(1000 / _cameraFrameRate.Value * 3));
+
                     do
                     {
                         _cameraTrigger?.Execute();
@@ -203,7 +208,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                     return (IdInlineProcessing.RawImageBuffer, "image/png");
                 }
-                catch (Exception)
+                catch (Exception e) when (e is not DeviceException)
                 {
                     return (Array.Empty<byte>(), "image/png");
                 }

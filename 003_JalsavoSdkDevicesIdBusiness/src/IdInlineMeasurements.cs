@@ -522,8 +522,8 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             catch (Exception e)
             {
                 RLog.Error(e, "Error taking measurement.");
-                // On failure the exception is logged and the components added so far are still
-                // returned, which may be a partial list.
+                // On failure the exception is logged and passed on to the caller, so no partial
+                // list of components is returned.
                 tempAverages = new double[5];
                 averagesHorizontal = new double[4];
                 averagesVertical = new double[4];
@@ -531,6 +531,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 vertRoiCounter = 0;
                 horzRoiCounter = 0;
 
+                throw;
             }
 
             return measurementComponent;

@@ -55,7 +55,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             {
                 if (_astmValue == value) return;
                 _astmValue = value;
-                RaisePropertyChanged("ASTM_Value");
+                RaisePropertyChanged(nameof(AstmValue));
             }
         }
 
@@ -67,7 +67,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             {
                 if (_rawIdValue == value) return;
                 _rawIdValue = value;
-                RaisePropertyChanged("Raw_ID_Value");
+                RaisePropertyChanged(nameof(RawIdValue));
             }
         }
 

@@ -19,7 +19,7 @@ public static class CompressionHelper
         // valid GZip stream.
         var compressionLevel = exportCompressionLevel switch
         {
-            ExportCompressionLevel.High => CompressionLevel.Fastest,
+            ExportCompressionLevel.High => CompressionLevel.SmallestSize,
             ExportCompressionLevel.Highest => CompressionLevel.SmallestSize,
             ExportCompressionLevel.Medium => CompressionLevel.Optimal,
             _ => CompressionLevel.NoCompression,

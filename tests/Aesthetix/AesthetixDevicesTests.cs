@@ -59,11 +59,16 @@ public sealed class AesthetixDevicesTests : SdkServices
     [Fact]
     public async Task RealScanEndsWithoutKernel()
     {
+        _scans.RegisterDeviceScanner<AesthetixDeviceScanner>("aesthetix");
+        _devices.RegisterDeviceClass<AesthetixDevice>("aesthetix");
+
+        // Without a lib folder the start fails with a plain exception; that scan is not listed either.
+        await Assert.ThrowsAsync<DirectoryNotFoundException>(() => _scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix" }));
+        Assert.Empty(_scans.GetActiveScans());
+
         // A HALCON folder is there, the kernel executable is not.
         var halcon = Directory.CreateDirectory(Path.Combine(_configuration.ServiceSettings.ApplicationDirectory, "lib", "halcon"));
         await File.WriteAllTextAsync(Path.Combine(halcon.FullName, "h-id"), "");
-        _scans.RegisterDeviceScanner<AesthetixDeviceScanner>("aesthetix");
-        _devices.RegisterDeviceClass<AesthetixDevice>("aesthetix");
 
         var exception = await Assert.ThrowsAsync<DeviceConnectException>(() => _scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix" }));
 

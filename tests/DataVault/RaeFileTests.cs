@@ -1,10 +1,12 @@
 using System.Text;
 using System.Text.Json;
+using Jalsavo.AppearanceElements.Porters.Base.CBOR;
 using Jalsavo.AppearanceElements.Porters.Business;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Tuples;
 using Jalsavo.Sdk.Porter.Business;
+using PeterO.Cbor;
 using Xunit;
 
 namespace Jalsavo.ElementsHub.Tests.DataVault;
@@ -102,13 +104,28 @@ public class RaeFileTests
     [InlineData(ExportCompressionLevel.Highest)]
     public async Task EachCompressionLevel_GivesCompressedValidFile(ExportCompressionLevel level)
     {
-        var measurement = CreateMeasurement(new byte[20000]);
+        var measurement = CreateMeasurement(Enumerable.Range(0, 20000).Select(i => (byte)(i * i % 13)).ToArray());
 
         var data = await Export(measurement, json: false, level: level);
 
         Assert.True(data.Length < 5000, $"{level} wrote {data.Length} bytes");
+        // A higher level compresses no worse than the balanced one.
+        var balanced = await Export(measurement, json: false);
+        Assert.True(data.Length <= balanced.Length, $"{level} wrote {data.Length} bytes, Balanced {balanced.Length}");
         var (_, measurements) = await new RaeFileImporter().ImportMeasurementsFromByteArray(data);
         Assert.Equal(20000, ((FileBinaryData)Assert.Single(measurements).Component.Components[4].Data).BinaryData!.Length);
+    }
+
+    [Fact]
+    public void CborNumbers_KeepIntegersAsIntegers()
+    {
+        var map = CBORObject.NewMap().Add("index", 3).Add("size", 5_000_000_000L).Add("ratio", 0.5);
+
+        var values = (Dictionary<string, object>)CborHelper.ConvertToDictionary(map);
+
+        Assert.Equal(3, Assert.IsType<int>(values["index"]));
+        Assert.Equal(5_000_000_000L, Assert.IsType<long>(values["size"]));
+        Assert.Equal(0.5, Assert.IsType<double>(values["ratio"]));
     }
 
     public static TheoryData<byte[]> NotRaeInputs() => new()

@@ -19,6 +19,11 @@ public class ProcessesServiceTests
         Assert.Equal(0, process.ExitCode);
         Assert.Equal(["first", "second"], lines);
         Assert.Equal(["error"], errorLines);
+
+        // Once the exit handler has disposed the process, closing it again does nothing.
+        await Task.Delay(200);
+        process.Exit();
+        process.Kill();
     }
 
     [Fact]

@@ -258,17 +258,31 @@ public static class GenericDictionaryConverters
                 {
                     prop.SetValue(instance, value);
                 }
-                else if (!propType.IsPrimitive && propType != typeof(string))
+                else if (typeof(IDictionary).IsAssignableFrom(propType) && value is IDictionary entries)
                 {
-                    var nestedObj = FromDictionary(value as Dictionary<string, object?>, propType);
+                    // Keys and values are converted to the dictionary's own argument types.
+                    var typedDictionary = (IDictionary)Activator.CreateInstance(propType)!;
+                    var argumentTypes = propType.GetGenericArguments();
+                    foreach (DictionaryEntry entry in entries)
+                    {
+                        typedDictionary[Convert.ChangeType(entry.Key, argumentTypes[0])!] = Convert.ChangeType(entry.Value, argumentTypes[1]);
+                    }
+
+                    prop.SetValue(instance, typedDictionary);
+                }
+                // Only dictionaries are nested objects; other values such as decimals and Guids are
+                // converted below.
+                else if (value is Dictionary<string, object?> nestedValue && !propType.IsPrimitive && propType != typeof(string))
+                {
+                    var nestedObj = FromDictionary(nestedValue, propType);
                     prop.SetValue(instance, nestedObj);
                 }
                 else
                 {
                     try
                     {
-                        // Convert.ChangeType handles primitives and strings; a failure is rethrown
-                        // with the property name.
+                        // Convert.ChangeType handles primitives, decimals, strings and values of the
+                        // property's own type; a failure is rethrown with the property name.
                         var typedValue = System.Convert.ChangeType(value, propType);
                         prop.SetValue(instance, typedValue);
                     }

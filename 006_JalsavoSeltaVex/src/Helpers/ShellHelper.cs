@@ -41,7 +41,7 @@ public static class ShellHelper
     {
         try
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {

@@ -170,7 +170,11 @@ namespace Jalsavo.SeltaVex.Logger
 
                 // See https://docs.microsoft.com/en-us/dotnet/api/system.runtime.interopservices.runtimeinformation.frameworkdescription
                 Info("Application Framework: {Framework}", RuntimeInformation.FrameworkDescription);
+#if DEBUG
+                Info("Build configuration: Debug");
+#else
                 Info("Build configuration: Release");
+#endif
 
                 Info("Debugger attached: {Attached}", Debugger.IsAttached ? "yes" : "no");
 

@@ -16,22 +16,23 @@ public static class CborHelper
             // default branch.
             var number = cbor.AsNumber();
 
-            if (number.CanFitInDouble())
-            {
-                return cbor.AsDouble();
-            }
-
+            // Integers are checked first, because nearly every integer also fits in a double.
             if (number.IsInteger())
             {
                 if (number.CanFitInInt32())
                 {
-                    return cbor.AsInt32Value();
+                    return number.ToInt32Checked();
                 }
 
                 if (number.CanFitInInt64())
                 {
-                    return cbor.AsInt64Value();
+                    return number.ToInt64Checked();
                 }
+            }
+
+            if (number.CanFitInDouble())
+            {
+                return cbor.AsDouble();
             }
 
             return number.CanFitInSingle() ? cbor.AsSingle() : cbor.AsDouble();

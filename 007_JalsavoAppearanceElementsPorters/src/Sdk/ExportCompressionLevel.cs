@@ -6,7 +6,7 @@ namespace Jalsavo.Sdk.Porter.Business;
 public enum ExportCompressionLevel
 {
     /// <summary>
-    /// Fast compression.
+    /// Strong compression, to the same smallest size as <see cref="Highest"/>.
     /// </summary>
     High,
 

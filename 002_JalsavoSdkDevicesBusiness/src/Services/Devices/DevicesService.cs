@@ -62,7 +62,7 @@ public class DevicesService : IDevicesService
 
         availableDevice.Discovered = DateTimeOffset.UtcNow;
         // Add throws if the identifier is already listed, so a device found twice fails here.
-        _availableDevices = _availableDevices.Add(availableDevice.Identifier, availableDevice);
+        ImmutableInterlocked.Update(ref _availableDevices, devices => devices.Add(availableDevice.Identifier, availableDevice));
 
         RLog.Info("Device {Identifier} ({DeviceClass}, {SerialNumber}) added.", availableDevice.Identifier,
             deviceClass, availableDevice.SerialNumber);
@@ -72,7 +72,7 @@ public class DevicesService : IDevicesService
 
     public void RemoveAvailableDevice(string identifier)
     {
-        _availableDevices = _availableDevices.Remove(identifier);
+        ImmutableInterlocked.TryRemove(ref _availableDevices, identifier, out _);
         RLog.Info("Device {Identifier} removed from available devices.", identifier);
     }
 
@@ -85,7 +85,7 @@ public class DevicesService : IDevicesService
     /// Drops only the entry; unlike the private overload it does not unhook events or raise
     /// DeviceDisconnected.
     /// </summary>
-    public void RemoveConnectedDevice(string identifier) => _connectedDevices = _connectedDevices.Remove(identifier);
+    public void RemoveConnectedDevice(string identifier) => ImmutableInterlocked.TryRemove(ref _connectedDevices, identifier, out _);
 
     public List<ConnectedDevice> GetConnectedDevices() => _connectedDevices.Values.ToList();
 
@@ -94,7 +94,7 @@ public class DevicesService : IDevicesService
 
     private void AddConnectedDevice(ConnectedDevice device)
     {
-        _connectedDevices = _connectedDevices.Add(device.Identifier, device);
+        ImmutableInterlocked.Update(ref _connectedDevices, devices => devices.Add(device.Identifier, device));
         device.DeviceDisconnected += DeviceOnDeviceDisconnected;
     }
 
@@ -104,7 +104,7 @@ public class DevicesService : IDevicesService
     private void RemoveConnectedDevice(ConnectedDevice device)
     {
         device.DeviceDisconnected -= DeviceOnDeviceDisconnected;
-        _connectedDevices = _connectedDevices.Remove(device.Identifier);
+        ImmutableInterlocked.TryRemove(ref _connectedDevices, device.Identifier, out _);
         device.DeviceRemoved();
 
         RLog.Info("Device {Identifier} removed from connected devices.", device.Identifier);

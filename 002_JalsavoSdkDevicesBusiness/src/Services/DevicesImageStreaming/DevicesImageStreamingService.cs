@@ -77,14 +77,15 @@ public class DevicesImageStreamingService : IDevicesImageStreamingService
             Quality = quality ?? 0.85,
         };
 
-        // Overwrites any entry for the same device and source.
-        _activeStreams[streamKey] = stream;
         device.StartImageStream(
             sourceKey,
             exposureTimeMilliseconds,
             scaleFactor,
             mimeType,
             quality);
+        // Listed only once the device has started it, and overwrites any entry for the same device
+        // and source.
+        _activeStreams[streamKey] = stream;
 
         return stream;
     }

@@ -95,7 +95,7 @@ public class DevicesScanService : IDevicesScanService
         {
             started = await scanner.StartScan(newScan.Identifier, newScan.ScanFilter);
         }
-        catch (DeviceException)
+        catch (Exception)
         {
             UnregisterScannerEvents(scanner);
             _activeScans = _activeScans.Remove(newScan.Identifier);

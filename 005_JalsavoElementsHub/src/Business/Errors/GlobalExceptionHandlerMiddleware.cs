@@ -27,6 +27,8 @@ public class GlobalExceptionHandlerMiddleware
       // The log keeps the full exception with its stack trace, while the response body leaves the
       // trace out.
       _logger.LogError(exception, "An unhandled exception occurred while processing the request.");
+      // A response already under way can take no error body; the server then aborts it.
+      if (context.Response.HasStarted) throw;
       await HandleExceptionAsync(context, exception);
     }
   }

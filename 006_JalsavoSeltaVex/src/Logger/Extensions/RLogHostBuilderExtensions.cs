@@ -71,7 +71,8 @@ namespace Jalsavo.SeltaVex.Logger.Extensions
         public static ILoggingBuilder AddRLog(this ILoggingBuilder builder)
         {
             // If not, initialize first and add the logger using RLog.Initialize()
-            Log.Logger.ThrowIfNull<ApplicationException>("Unable to use RLog as it is not initialized. Please call RLog.Initialize() before.");
+            // Log.Logger is never null, as it holds a silent logger until then, so IsActive tells.
+            (RLog.IsActive ? Log.Logger : null).ThrowIfNull<ApplicationException>("Unable to use RLog as it is not initialized. Please call RLog.Initialize() before.");
 
             // Configure RLog to use the already Serilog-Logger initialized on RLog.init()
             builder.AddSerilog(Log.Logger);

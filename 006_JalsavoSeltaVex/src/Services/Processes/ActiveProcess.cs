@@ -159,7 +159,8 @@ public class ActiveProcess
     /// </summary>
     public void Exit()
     {
-        if (_process.HasExited) return;
+        // HasExited is read first: once set, the exit handler may have disposed the process.
+        if (HasExited || _process.HasExited) return;
 
         RLog.Info("Closing {filename}...", Filename);
         _process.CloseMainWindow();
@@ -167,7 +168,7 @@ public class ActiveProcess
 
     public void Kill()
     {
-        if (_process.HasExited) return;
+        if (HasExited || _process.HasExited) return;
 
         RLog.Info("Forcefully closing {filename}...", Filename);
         _process.Kill();

@@ -55,16 +55,17 @@ public class ProcessesService : IProcessesService
             exitedHandler = (_, _) =>
             {
                 if (exitedHandler != null) activeProcess.Exited -= exitedHandler;
-                _activeProcesses = _activeProcesses.Remove(activeProcess);
+                ImmutableInterlocked.Update(ref _activeProcesses, processes => processes.Remove(activeProcess));
             };
             activeProcess.Exited += exitedHandler;
 
             if (logProcessStart) LogLaunchInformation(filename);
 
-            // Start's return value is ignored; the process is listed after starting, so a very
-            // fast exit can remove it before it is added and leave it listed.
+            // Start's return value is ignored; the process is listed after starting, and a very
+            // fast exit that ran before it was listed takes it off again.
             activeProcess.Start();
-            _activeProcesses = _activeProcesses.Add(activeProcess);
+            ImmutableInterlocked.Update(ref _activeProcesses, processes => processes.Add(activeProcess));
+            if (activeProcess.HasExited) ImmutableInterlocked.Update(ref _activeProcesses, processes => processes.Remove(activeProcess));
 
             return activeProcess;
         }

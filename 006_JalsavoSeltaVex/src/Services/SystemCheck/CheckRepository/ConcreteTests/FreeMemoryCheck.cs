@@ -1,3 +1,4 @@
+using System.Globalization;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Services.SystemCheck.Entities;
 
@@ -15,9 +16,9 @@ public class FreeMemoryCheck : BaseSystemCheck
     public override Task<(SystemCheckStatus, string)> Run()
     {
         var available = SystemHelper.GetFreeMemoryWindows();
-        // Threshold in GiB, default 2. Parsed with the current culture, so "2.5" may read
-        // differently per locale; non-numeric text throws.
-        var required = Convert.ToDouble(Options?.Options.FirstOrDefault().Value ?? "2");
+        // Threshold in GiB, default 2, with a dot decimal ("2.5") on every locale; non-numeric text
+        // throws.
+        var required = Convert.ToDouble(Options?.Options.FirstOrDefault().Value ?? "2", CultureInfo.InvariantCulture);
         var passed = available >= required;
         var details =
             $"{(passed ? PassedSymbol : FailedSymbol)} Available: {available:F1} GiB, Required: {required:F1} GiB";

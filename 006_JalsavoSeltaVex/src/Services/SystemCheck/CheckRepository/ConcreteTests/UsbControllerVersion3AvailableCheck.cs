@@ -20,7 +20,9 @@ public class UsbControllerVersion3AvailableCheck : BaseSystemCheck
 
         try
         {
-            foreach (var controller in new ManagementObjectSearcher("SELECT * FROM Win32_USBController").Get())
+            using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_USBController");
+            using var controllers = searcher.Get();
+            foreach (var controller in controllers)
             {
                 var description = controller["Description"] as string;
 
