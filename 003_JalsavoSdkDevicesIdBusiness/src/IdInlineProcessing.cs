@@ -258,7 +258,6 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         /// </summary>
         private static EdgeDetectionResult DetectEdges(int[] pixels, IdtxDevice device)
         {
-            RoiPosMaxData = null;
             IdInlineCalculations.GatherRoiData(pixels, 0, device);
 
             var minimumContrast = ((1 << CameraBitsPerPixel) - 1) * _minimumEdgeContrast;
@@ -275,7 +274,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 // ROIs of another orientation take no part in a measurement and stay where they are.
                 if (geometry.AcrossX != 0 || geometry.AcrossY != 0)
                 {
-                    if (RoiPosMaxData?[roi] == null || RoiRawData[roi].Max() - RoiRawData[roi].Min() < minimumContrast)
+                    if (RoiRawData[roi].Max() - RoiRawData[roi].Min() < minimumContrast)
                     {
                         return new EdgeDetectionResult
                         {

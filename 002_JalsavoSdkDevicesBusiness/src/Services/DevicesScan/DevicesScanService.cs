@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.Sdk.Devices.Business.Entities;
-using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
 using Jalsavo.Sdk.Devices.Business.Services.Lifecycle;
