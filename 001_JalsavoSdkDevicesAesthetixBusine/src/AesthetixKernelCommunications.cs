@@ -49,7 +49,7 @@ public partial class AesthetixKernelCommunications
 
     [AllowNull]
     [MaybeNull]
-    private static ILifecycle bs;
+    private static ILifecycle _lifecycle;
 
     // Holds the latest frame and tracking metadata
     private WriteableBitmap? _aspecImageLastFrame;
@@ -102,16 +102,16 @@ public partial class AesthetixKernelCommunications
     {
         set
         {
-            if (bs != null)
+            if (_lifecycle != null)
             {
                 return;
             }
 
-            bs = value;
+            _lifecycle = value;
 
             // Reading Instance here creates the singleton if needed, so a lifecycle set before any
             // other use still gets a handler.
-            bs.Shutdown += Instance.LifecycleShutdown;
+            _lifecycle.Shutdown += Instance.LifecycleShutdown;
         }
     }
 
