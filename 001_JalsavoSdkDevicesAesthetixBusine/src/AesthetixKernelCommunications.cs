@@ -1461,34 +1461,34 @@ public partial class AesthetixKernelCommunications
                     break;
 
                 case "<scratch_horizontal>":
-                    var scratchHorizontalOverlayPalette =
+                    var scratchHorizontalOverlay =
                         SharedImageManipulation.Create_Image_From_Aesthetix_Byte_Array(input,
                             CustomBitmapPalettes.ScratchHorizontalOverlayPalette);
 
-                    if (scratchHorizontalOverlayPalette == null)
+                    if (scratchHorizontalOverlay == null)
                     {
                         break;
                     }
 
-                    scratchHorizontalOverlayPalette.Freeze();
-                    lastResult.ScratchHorizontalOverlay = scratchHorizontalOverlayPalette;
+                    scratchHorizontalOverlay.Freeze();
+                    lastResult.ScratchHorizontalOverlay = scratchHorizontalOverlay;
 
                     lastResult.ScratchHorizontalOverlay.Freeze();
 
                     break;
 
                 case "<scratch_vertical>":
-                    var scratchVerticalOverlayPalette =
+                    var scratchVerticalOverlay =
                         SharedImageManipulation.Create_Image_From_Aesthetix_Byte_Array(input,
                             CustomBitmapPalettes.ScratchVerticalOverlayPalette);
 
-                    if (scratchVerticalOverlayPalette == null)
+                    if (scratchVerticalOverlay == null)
                     {
                         break;
                     }
 
-                    scratchVerticalOverlayPalette.Freeze();
-                    lastResult.ScratchVerticalOverlay = scratchVerticalOverlayPalette;
+                    scratchVerticalOverlay.Freeze();
+                    lastResult.ScratchVerticalOverlay = scratchVerticalOverlay;
 
                     lastResult.ScratchVerticalOverlay.Freeze();
 
@@ -1878,36 +1878,36 @@ public partial class AesthetixKernelCommunications
                     break;
 
                 case "<CC_Full_Overlay>":
-                    var crossCutFullOverlayPalette =
+                    var crossCutFullOverlay =
                         SharedImageManipulation.Create_Image_From_Aesthetix_Byte_Array(input,
                             CustomBitmapPalettes.CrossCutFullOverlayPalette);
 
-                    if (crossCutFullOverlayPalette == null)
+                    if (crossCutFullOverlay == null)
                     {
                         break;
                     }
 
-                    crossCutFullOverlayPalette.Freeze();
+                    crossCutFullOverlay.Freeze();
 
-                    lastResult.CrossCutFullOverlay = crossCutFullOverlayPalette;
+                    lastResult.CrossCutFullOverlay = crossCutFullOverlay;
 
                     lastResult.CrossCutFullOverlay.Freeze();
 
                     break;
 
                 case "<CC_Found_Overlay>":
-                    var crossCutFoundOverlayPalette =
+                    var crossCutFoundOverlay =
                         SharedImageManipulation.Create_Image_From_Aesthetix_Byte_Array(input,
                             CustomBitmapPalettes.CrossCutFoundOverlayPalette);
 
-                    if (crossCutFoundOverlayPalette == null)
+                    if (crossCutFoundOverlay == null)
                     {
                         break;
                     }
 
-                    crossCutFoundOverlayPalette.Freeze();
+                    crossCutFoundOverlay.Freeze();
 
-                    lastResult.CrossCutFoundOverlay = crossCutFoundOverlayPalette;
+                    lastResult.CrossCutFoundOverlay = crossCutFoundOverlay;
 
                     lastResult.CrossCutFoundOverlay.Freeze();
 
