@@ -624,22 +624,22 @@ public partial class AesthetixKernelCommunications
     private Task Wait_For_Image_Data(Socket socket)
     {
         var startPacketFound = false;
-        var recvStatus = false;
-        var dataStarted = false;
-        var LenStarted = false;
-        var running = false;
+        var packetProcessed = false;
+        var headerStarted = false;
+        var lengthStarted = false;
+        var payloadRead = false;
 
         var header = "";
         var dataLenString = "";
-        var Lenfinished = false;
-        var dataFinished = false;
+        var headerFinished = false;
+        var lengthFinished = false;
         try
         {
             ImageCommsThreadActive = CommsStatus.Running;
-            // Single-byte buffer for the framing characters. Data starts empty and is replaced by
+            // Single-byte buffer for the framing characters. The payload starts empty and is replaced by
             // a buffer of the announced length once the length is parsed.
-            var StateNoData = new StateObject(1);
-            var Data = new StateObject(0);
+            var framingByte = new StateObject(1);
+            var payload = new StateObject(0);
 
             while (ImageCommsThreadActive == CommsStatus.Running)
             {
@@ -653,81 +653,81 @@ public partial class AesthetixKernelCommunications
                     }
                 }
 
-                var nodata = socket.BeginReceive(StateNoData.SBuffer, 0, StateNoData.SBuffer.Length,
-                    SocketFlags.None, null, StateNoData);
-                var received = nodata.AsyncWaitHandle.WaitOne();
+                var framingReceive = socket.BeginReceive(framingByte.SBuffer, 0, framingByte.SBuffer.Length,
+                    SocketFlags.None, null, framingByte);
+                var received = framingReceive.AsyncWaitHandle.WaitOne();
 
                 if (received)
                 {
                     // No byte means the kernel closed the socket, which ends the loop.
-                    if (socket.EndReceive(nodata) == 0)
+                    if (socket.EndReceive(framingReceive) == 0)
                     {
                         break;
                     }
 
                     //Process the start sequence
 
-                    switch ((char)StateNoData.SBuffer[0])
+                    switch ((char)framingByte.SBuffer[0])
                     {
                         // "!" resets every flag and string, so a partial or broken frame is
                         // dropped when the next start marker arrives.
                         case '!':
                             startPacketFound = true;
-                            recvStatus = false;
-                            running = false;
-                            dataStarted = false;
-                            LenStarted = false;
-                            Lenfinished = false;
-                            dataFinished = false;
+                            packetProcessed = false;
+                            payloadRead = false;
+                            headerStarted = false;
+                            lengthStarted = false;
+                            headerFinished = false;
+                            lengthFinished = false;
                             dataLenString = "";
                             header = "";
                             break;
-                        // "\r" hands over the current header and Data buffer. If no payload was
+                        // "\r" hands over the current header and payload buffer. If no payload was
                         // read since the last frame, this is the previous buffer, or the empty
                         // starting one.
                         case '\r':
-                            recvStatus = true;
+                            packetProcessed = true;
                             startPacketFound = false;
                             //Process the packet
-                            ProcessImageCommunicationsCommand(header, Data.SBuffer);
+                            ProcessImageCommunicationsCommand(header, payload.SBuffer);
                             break;
                         case '<':
-                            dataStarted = true;
+                            headerStarted = true;
                             break;
-                        // The closing ">" is added here, because Lenfinished is set in the same
+                        // The closing ">" is added here, because headerFinished is set in the same
                         // step and the generic header append below no longer runs.
                         case '>':
-                            header += Encoding.UTF8.GetString(StateNoData.SBuffer, 0, 1);
-                            Lenfinished = true;
+                            header += Encoding.UTF8.GetString(framingByte.SBuffer, 0, 1);
+                            headerFinished = true;
                             break;
                         case '[':
-                            LenStarted = true;
+                            lengthStarted = true;
                             //Build the length
                             break;
                         case ']':
-                            dataFinished = true;
+                            lengthFinished = true;
                             break;
                     }
 
                     // From "<" up to, but not including, ">" every byte goes into header, so
                     // header keeps its angle brackets, for example "<Aspec_Image>".
-                    if (dataStarted && !Lenfinished)
+                    if (headerStarted && !headerFinished)
                     {
-                        header += Encoding.UTF8.GetString(StateNoData.SBuffer, 0, 1);
+                        header += Encoding.UTF8.GetString(framingByte.SBuffer, 0, 1);
                     }
 
-                    // The "[" itself is appended here, because LenStarted is set in the same step.
-                    // "]" is not appended, because dataFinished is already set when this check
+                    // The "[" itself is appended here, because lengthStarted is set in the same step.
+                    // "]" is not appended, because lengthFinished is already set when this check
                     // runs.
-                    if (dataStarted & Lenfinished & LenStarted && !dataFinished)
+                    if (headerStarted & headerFinished & lengthStarted && !lengthFinished)
                     {
-                        dataLenString += Encoding.UTF8.GetString(StateNoData.SBuffer, 0, 1);
+                        dataLenString += Encoding.UTF8.GetString(framingByte.SBuffer, 0, 1);
                     }
 
-                    // Runs once per frame: running is set after the payload read and is cleared
+                    // Runs once per frame: payloadRead is set after the payload read and is cleared
                     // only by "!" or by the catch below.
-                    if (startPacketFound & dataStarted & Lenfinished & LenStarted & dataFinished & !running &
-                        !recvStatus)
+                    if (startPacketFound & headerStarted & headerFinished & lengthStarted & lengthFinished & !payloadRead &
+                        !packetProcessed)
                     {
                         //Get the data length for the buffer
                         try
@@ -737,14 +737,14 @@ public partial class AesthetixKernelCommunications
                             // the catch and the frame is reset.
                             var dataLength = int.Parse(DataLengthRegex().Replace(dataLenString, ""));
                             var recv = 0;
-                            Data = new StateObject(dataLength);
+                            payload = new StateObject(dataLength);
                             // Reads until the announced length is filled, because one receive may
                             // return fewer bytes. Each wait is at most 3 s; a wait that runs out, or
                             // a closed socket, ends the read.
                             while (recv < dataLength)
                             {
-                                var ret = socket.BeginReceive(Data.SBuffer, recv, dataLength - recv,
-                                    SocketFlags.None, null, Data);
+                                var ret = socket.BeginReceive(payload.SBuffer, recv, dataLength - recv,
+                                    SocketFlags.None, null, payload);
                                 if (ret.AsyncWaitHandle.WaitOne(3000, true) == false)
                                 {
                                     break;
@@ -759,17 +759,17 @@ public partial class AesthetixKernelCommunications
                                 recv += count;
                             }
 
-                            running = true;
+                            payloadRead = true;
                         }
                         catch
                         {
                             startPacketFound = false;
-                            recvStatus = false;
-                            running = false;
-                            dataStarted = false;
-                            LenStarted = false;
-                            Lenfinished = false;
-                            dataFinished = false;
+                            packetProcessed = false;
+                            payloadRead = false;
+                            headerStarted = false;
+                            lengthStarted = false;
+                            headerFinished = false;
+                            lengthFinished = false;
                             dataLenString = "";
                             header = "";
                         }
