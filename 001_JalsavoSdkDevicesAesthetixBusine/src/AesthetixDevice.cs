@@ -119,7 +119,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
     private async Task RunCalibration(AesthetixKernelCommunications.SUBTYPE calibrationType, IEnumerable<DeviceOperationParameter> parameters)
     {
-        var subscriberKeys = new Dictionary<string, string>
+        var kernelKeys = new Dictionary<string, string>
         {
             { "reflectance", "radiance_factor" },
             { "gloss", "gloss_cal_target" },
@@ -135,19 +135,19 @@ public sealed class AesthetixDevice : ConnectedDevice
                 { "height", 1.0m }
         };
         dynamic expando = new ExpandoObject();
-        var tempDict = (IDictionary<string, object>)expando;
+        var calibrationValues = (IDictionary<string, object>)expando;
 
         foreach (var param in parameters)
         {
             // Keys not in the map are ignored silently. Each value is scaled by its range: a
             // reflectance of 0.42 becomes 42.0, while gloss and height pass through unchanged.
-            if (subscriberKeys.TryGetValue(param.Key, out var serviceKey))
+            if (kernelKeys.TryGetValue(param.Key, out var kernelKey))
             {
                 var multiplier = ranges.GetValueOrDefault(param.Key, 1.0m);
                 // Convert.ToDecimal throws on values it cannot convert, such as non-numeric text,
                 // and this happens before anything is sent.
                 var actualValue = Convert.ToDecimal(param.Value) * multiplier;
-                tempDict[serviceKey] = actualValue;
+                calibrationValues[kernelKey] = actualValue;
             }
         }
 
@@ -661,7 +661,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
             // Errors are only logged unless one of them carries error code 4; any other error
             // still lets the result be converted and returned.
-            var hasE44 = false;
+            var hasErrorCode4 = false;
             if (KernelCommunications.LastAesthetixResult.MeasurementErrors?.Count > 0)
             {
                 foreach (var error in KernelCommunications.LastAesthetixResult.MeasurementErrors)
@@ -672,10 +672,10 @@ public sealed class AesthetixDevice : ConnectedDevice
                     // Error code "4" in any reported error is turned into E38 after all errors
                     // have been logged, so the full list is logged first. The value is compared as
                     // text, so both the number 4 and the string "4" match.
-                    hasE44 = hasE44 || error.Value?.Any(kvp => kvp.Key == "error_code" && $"{kvp.Value}" == "4") == true;
+                    hasErrorCode4 = hasErrorCode4 || error.Value?.Any(kvp => kvp.Key == "error_code" && $"{kvp.Value}" == "4") == true;
                 }
             }
-            if (hasE44)
+            if (hasErrorCode4)
             {
                 throw new DeviceCommunicationException(AesthetixErrorCodes.E38UnableToCommunicateWithHardware, "Unable to communicate with the hardware. The device may be unplugged. Please reconnect the device.", ExceptionCategory.Communication);
             }
