@@ -314,8 +314,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
                 // Each target keeps its current value when its parameter is missing, null or
                 // unparseable. Strings are parsed with the current culture.
-                var settings = KernelCommunications.AesthetixDeviceSettings;
-                settings.GlossCalTarget = glossCalTargetParam switch
+                KernelCommunications.AesthetixDeviceSettings.GlossCalTarget = glossCalTargetParam switch
                 {
                     double d => d,
                     string s when double.TryParse(s, out var parsed) => parsed,

@@ -135,12 +135,10 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Mock
 
             while (!cancellationToken.IsCancellationRequested)
             {
-                (byte[] imageBytes, string mimeType) result = default;
-
-                (result.imageBytes, result.mimeType) = await GetImageStreamSnapshot(sourceKey);
+                var (imageBytes, mimeType) = await GetImageStreamSnapshot(sourceKey);
                 var grabTime = DateTimeOffset.UtcNow;
 
-                yield return (result.imageBytes, result.mimeType, grabTime);
+                yield return (imageBytes, mimeType, grabTime);
 
                 await Task.Delay(interval, cancellationToken);
             }
