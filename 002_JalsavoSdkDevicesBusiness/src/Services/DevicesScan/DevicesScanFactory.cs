@@ -12,24 +12,24 @@ namespace Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 public class DevicesScanFactory
 {
     private readonly ILifecycle _lifecycle;
-    private ImmutableDictionary<string, Type> _deviceTypes;
+    private ImmutableDictionary<string, Type> _scannerTypes;
 
     public DevicesScanFactory(ILifecycle lifecycle)
     {
         _lifecycle = lifecycle;
 
-        _deviceTypes = ImmutableDictionary<string, Type>.Empty;
+        _scannerTypes = ImmutableDictionary<string, Type>.Empty;
     }
 
     /// <summary>
     /// Registering the same class name twice throws, since ImmutableDictionary.Add rejects
     /// duplicate keys.
     /// </summary>
-    public void Register<TScanner>(string className) where TScanner : IDeviceScanner => _deviceTypes = _deviceTypes.Add(className, typeof(TScanner));
+    public void Register<TScanner>(string className) where TScanner : IDeviceScanner => _scannerTypes = _scannerTypes.Add(className, typeof(TScanner));
 
     public IDeviceScanner CreateScanner(string className)
     {
-        if (_deviceTypes.TryGetValue(className, out var type))
+        if (_scannerTypes.TryGetValue(className, out var type))
         {
             return (IDeviceScanner)Activator.CreateInstance(type, _lifecycle);
         }

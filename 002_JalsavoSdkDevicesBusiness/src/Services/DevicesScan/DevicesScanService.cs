@@ -60,7 +60,7 @@ public class DevicesScanService : IDevicesScanService
     }
 
 
-    public void RegisterDeviceScanner<TDevice>(string className) where TDevice : IDeviceScanner => _devicesScanFactory.Register<TDevice>(className);
+    public void RegisterDeviceScanner<TScanner>(string className) where TScanner : IDeviceScanner => _devicesScanFactory.Register<TScanner>(className);
 
     /// <summary>
     /// Events are wired and the scan is listed before StartScan so anything the scanner raises

@@ -36,7 +36,7 @@ public interface IDevicesScanService
     /// <summary>
     /// Register a device scanner class.
     /// </summary>
-    void RegisterDeviceScanner<TDevice>(string className) where TDevice : IDeviceScanner;
+    void RegisterDeviceScanner<TScanner>(string className) where TScanner : IDeviceScanner;
 
     /// <summary>
     ///     Start a scan with a given id that will scan for a specific device class.
