@@ -23,12 +23,12 @@ public abstract class DeviceScanner : IDeviceScanner
 
     protected ScanFilter? ScanFilter { get; private set; }
 
-    public Task<bool> StartScan(string scanIdentifier, ScanFilter? newScanScanFilter)
+    public Task<bool> StartScan(string scanIdentifier, ScanFilter? scanFilter)
     {
         // Both values are stored before StartScanProcess runs so the implementation can read them;
         // a second call overwrites them with no check for a running scan.
         ScanIdentifier = scanIdentifier;
-        ScanFilter = newScanScanFilter;
+        ScanFilter = scanFilter;
 
         return StartScanProcess();
     }

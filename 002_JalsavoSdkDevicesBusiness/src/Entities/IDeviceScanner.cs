@@ -20,9 +20,9 @@ public interface IDeviceScanner
     ///     Scan start a scan associated with a scan identifier
     /// </summary>
     /// <param name="scanIdentifier">The scan identifier to retreive.</param>
-    /// <param name="newScanScanFilter">The filter that new scans must adopt.</param>
+    /// <param name="scanFilter">The filter that new scans must adopt.</param>
     /// <returns>True if no previous scan is in progress and a new one could be started; otherwise, false.</returns>
-    Task<bool> StartScan(string scanIdentifier, ScanFilter? newScanScanFilter);
+    Task<bool> StartScan(string scanIdentifier, ScanFilter? scanFilter);
 
     /// <summary>
     ///     Attempts to stop an active scan.
