@@ -61,7 +61,7 @@ namespace Jalsavo.Sdk.Devices.Business.Helpers
             return element.ValueKind switch
             {
                 JsonValueKind.String => element.GetString(),
-                JsonValueKind.Number => element.TryGetDouble(out double dec) ? dec : null,
+                JsonValueKind.Number => element.TryGetDouble(out double number) ? number : null,
                 JsonValueKind.True => true,
                 JsonValueKind.False => false,
                 JsonValueKind.Null => null,
