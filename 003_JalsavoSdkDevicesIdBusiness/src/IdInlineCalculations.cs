@@ -22,7 +22,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         #endregion fields
 
         #region methods
-        public static void GatherRoiData(int[] inputBuffer, int imageCount, IdtxDevice currentDevice)
+        public static void GatherRoiData(int[] inputBuffer, int imageIndex, IdtxDevice currentDevice)
         {
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiRawData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiEsfData);
@@ -34,59 +34,59 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 var roiDataSize = IdInlineProcessing.RoiWidth * IdInlineProcessing.RoiHeight;
 
                 // Extract ROI data
-                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
                 {
                     // z counts copied rows and n counts copied pixels; both are local to each ROI,
                     // so the parallel bodies do not share them.
                     int j, k, z = 0, n = 0;
-                    IdInlineProcessing.RoiRawData[roiCount] = new int[roiDataSize];
+                    IdInlineProcessing.RoiRawData[roiIndex] = new int[roiDataSize];
 
                     // Interior: Orientation is normal
-                    if (currentDevice.RoiLocations[roiCount][2] == 1)
+                    if (currentDevice.RoiLocations[roiIndex][2] == 1)
                     {
-                        for (k = currentDevice.RoiLocations[roiCount][1]; k < (currentDevice.RoiLocations[roiCount][1] + IdInlineProcessing.RoiHeight); k++)
+                        for (k = currentDevice.RoiLocations[roiIndex][1]; k < (currentDevice.RoiLocations[roiIndex][1] + IdInlineProcessing.RoiHeight); k++)
                         {
-                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + currentDevice.RoiLocations[roiCount][0], IdInlineProcessing.RoiRawData[roiCount], IdInlineProcessing.RoiWidth * z, IdInlineProcessing.RoiWidth);
+                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + currentDevice.RoiLocations[roiIndex][0], IdInlineProcessing.RoiRawData[roiIndex], IdInlineProcessing.RoiWidth * z, IdInlineProcessing.RoiWidth);
                             z++;
                         }
                     }
 
                     // Interior: Orientation is upside down
-                    else if (currentDevice.RoiLocations[roiCount][2] == 2)
+                    else if (currentDevice.RoiLocations[roiIndex][2] == 2)
                     {
-                        for (k = currentDevice.RoiLocations[roiCount][1]; k < (currentDevice.RoiLocations[roiCount][1] + IdInlineProcessing.RoiHeight); k++)
+                        for (k = currentDevice.RoiLocations[roiIndex][1]; k < (currentDevice.RoiLocations[roiIndex][1] + IdInlineProcessing.RoiHeight); k++)
                         {
-                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + currentDevice.RoiLocations[roiCount][0] - IdInlineProcessing.RoiWidth,
-                                IdInlineProcessing.RoiRawData[roiCount], IdInlineProcessing.RoiWidth * z, IdInlineProcessing.RoiWidth);
+                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + currentDevice.RoiLocations[roiIndex][0] - IdInlineProcessing.RoiWidth,
+                                IdInlineProcessing.RoiRawData[roiIndex], IdInlineProcessing.RoiWidth * z, IdInlineProcessing.RoiWidth);
                             z++;
                         }
 
-                        Array.Reverse(IdInlineProcessing.RoiRawData[roiCount]);
+                        Array.Reverse(IdInlineProcessing.RoiRawData[roiIndex]);
                     }
 
                     // Superior
-                    else if (currentDevice.RoiLocations[roiCount][2] == 3)
+                    else if (currentDevice.RoiLocations[roiIndex][2] == 3)
                     {
                         // Orientations 3 and 4 read columns as rows, turning the ROI by 90° so
                         // that every ROI ends up with the same RoiWidth × RoiHeight layout.
-                        for (j = currentDevice.RoiLocations[roiCount][0]; j > (currentDevice.RoiLocations[roiCount][0] - IdInlineProcessing.RoiHeight); j--)
+                        for (j = currentDevice.RoiLocations[roiIndex][0]; j > (currentDevice.RoiLocations[roiIndex][0] - IdInlineProcessing.RoiHeight); j--)
                         {
-                            for (k = currentDevice.RoiLocations[roiCount][1]; k < (currentDevice.RoiLocations[roiCount][1] + IdInlineProcessing.RoiWidth); k++)
+                            for (k = currentDevice.RoiLocations[roiIndex][1]; k < (currentDevice.RoiLocations[roiIndex][1] + IdInlineProcessing.RoiWidth); k++)
                             {
-                                IdInlineProcessing.RoiRawData[roiCount].SetValue(inputBuffer[k * IdInlineProcessing.CameraWidth + j], n);
+                                IdInlineProcessing.RoiRawData[roiIndex].SetValue(inputBuffer[k * IdInlineProcessing.CameraWidth + j], n);
                                 n++;
                             }
                         }
                     }
 
                     // Inferior
-                    else if (currentDevice.RoiLocations[roiCount][2] == 4)
+                    else if (currentDevice.RoiLocations[roiIndex][2] == 4)
                     {
-                        for (j = currentDevice.RoiLocations[roiCount][0]; j < (currentDevice.RoiLocations[roiCount][0] + IdInlineProcessing.RoiHeight); j++)
+                        for (j = currentDevice.RoiLocations[roiIndex][0]; j < (currentDevice.RoiLocations[roiIndex][0] + IdInlineProcessing.RoiHeight); j++)
                         {
-                            for (k = currentDevice.RoiLocations[roiCount][1]; k > (currentDevice.RoiLocations[roiCount][1] - IdInlineProcessing.RoiWidth); k--)
+                            for (k = currentDevice.RoiLocations[roiIndex][1]; k > (currentDevice.RoiLocations[roiIndex][1] - IdInlineProcessing.RoiWidth); k--)
                             {
-                                IdInlineProcessing.RoiRawData[roiCount].SetValue(inputBuffer[k * IdInlineProcessing.CameraWidth + j], n);
+                                IdInlineProcessing.RoiRawData[roiIndex].SetValue(inputBuffer[k * IdInlineProcessing.CameraWidth + j], n);
                                 n++;
                             }
                         }
@@ -94,31 +94,31 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 });
 
                 // Calculate MTF and ESF
-                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
                 {
-                    IdInlineProcessing.RoiEsfData[roiCount] = MtfCalculations.Calculate_ESF(IdInlineProcessing.RoiRawData[roiCount]);
-                    IdInlineProcessing.RoiMtfData[roiCount] = MtfCalculations.Calculate_MTF(IdInlineProcessing.RoiRawData[roiCount]);
+                    IdInlineProcessing.RoiEsfData[roiIndex] = MtfCalculations.Calculate_ESF(IdInlineProcessing.RoiRawData[roiIndex]);
+                    IdInlineProcessing.RoiMtfData[roiIndex] = MtfCalculations.Calculate_MTF(IdInlineProcessing.RoiRawData[roiIndex]);
                 });
 
-                IdInlineProcessing.RoiSharpnessData[imageCount] = IdInlineProcessing.RoiMtfData.ToArray();
+                IdInlineProcessing.RoiSharpnessData[imageIndex] = IdInlineProcessing.RoiMtfData.ToArray();
 
                 // Waviness
                 IdInlineProcessing.RoiPosMaxData = new double[IdInlineProcessing.NumberOfIdRois][];
 
-                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
                 {
-                    IdInlineProcessing.RoiPosMaxData[roiCount] = MtfCalculations.CalculatePosMax(IdInlineProcessing.RoiEsfData[roiCount]);
+                    IdInlineProcessing.RoiPosMaxData[roiIndex] = MtfCalculations.CalculatePosMax(IdInlineProcessing.RoiEsfData[roiIndex]);
                 });
 
                 // Waviness outlier replacement: points more than 50 from the mean are set to it.
-                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
                 {
-                    var mean = IdInlineProcessing.RoiPosMaxData[roiCount].Average();
-                    for (var i = 0; i < IdInlineProcessing.RoiPosMaxData[roiCount].Length; i++)
+                    var mean = IdInlineProcessing.RoiPosMaxData[roiIndex].Average();
+                    for (var i = 0; i < IdInlineProcessing.RoiPosMaxData[roiIndex].Length; i++)
                     {
-                        if (IdInlineProcessing.RoiPosMaxData[roiCount][i] > mean + 50 || IdInlineProcessing.RoiPosMaxData[roiCount][i] < mean - 50)
+                        if (IdInlineProcessing.RoiPosMaxData[roiIndex][i] > mean + 50 || IdInlineProcessing.RoiPosMaxData[roiIndex][i] < mean - 50)
                         {
-                            IdInlineProcessing.RoiPosMaxData[roiCount][i] = mean;
+                            IdInlineProcessing.RoiPosMaxData[roiIndex][i] = mean;
                         }
                     }
                 });
@@ -129,38 +129,38 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             }
         }
 
-        public static void GatherTransmissionData(int[] inputBuffer, int imageCount, IdtxDevice currentDevice)
+        public static void GatherTransmissionData(int[] inputBuffer, int imageIndex, IdtxDevice currentDevice)
         {
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiTransmittanceMeasurementData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(currentDevice.TransmissionRoiLocations);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(currentDevice.MeasurementAreaSizeData);
             try
             {
-                IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount] = new int[IdInlineProcessing.NumberOfTransRois][];
+                IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex] = new int[IdInlineProcessing.NumberOfTransRois][];
 
                 // Extract central ROI data
-                Parallel.For(0, IdInlineProcessing.NumberOfTransRois, roiCount =>
+                Parallel.For(0, IdInlineProcessing.NumberOfTransRois, roiIndex =>
                 {
                     int n = 0;
                     // The last transmission ROI is the full measurement area, given as {x, y,
                     // width, height}; the others are square TransRoiSize blocks.
-                    if (roiCount != IdInlineProcessing.NumberOfTransRois - 1)
+                    if (roiIndex != IdInlineProcessing.NumberOfTransRois - 1)
                     {
-                        IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount] = new int[IdInlineProcessing.TransRoiSize * IdInlineProcessing.TransRoiSize];
+                        IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex][roiIndex] = new int[IdInlineProcessing.TransRoiSize * IdInlineProcessing.TransRoiSize];
 
-                        for (var k = currentDevice.TransmissionRoiLocations[roiCount][1]; k < (currentDevice.TransmissionRoiLocations[roiCount][1] + IdInlineProcessing.TransRoiSize); k++)
+                        for (var k = currentDevice.TransmissionRoiLocations[roiIndex][1]; k < (currentDevice.TransmissionRoiLocations[roiIndex][1] + IdInlineProcessing.TransRoiSize); k++)
                         {
-                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + currentDevice.TransmissionRoiLocations[roiCount][0], IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount], IdInlineProcessing.TransRoiSize * n, IdInlineProcessing.TransRoiSize);
+                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + currentDevice.TransmissionRoiLocations[roiIndex][0], IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex][roiIndex], IdInlineProcessing.TransRoiSize * n, IdInlineProcessing.TransRoiSize);
                             n++;
                         }
                     }
                     else
                     {
-                        IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount] = new int[(int)currentDevice.MeasurementAreaSizeData[2] * (int)currentDevice.MeasurementAreaSizeData[3]];
+                        IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex][roiIndex] = new int[(int)currentDevice.MeasurementAreaSizeData[2] * (int)currentDevice.MeasurementAreaSizeData[3]];
 
                         for (var k = (int)currentDevice.MeasurementAreaSizeData[1]; k < ((int)currentDevice.MeasurementAreaSizeData[1] + (int)currentDevice.MeasurementAreaSizeData[3]); k++)
                         {
-                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + (int)currentDevice.MeasurementAreaSizeData[0], IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount], (int)currentDevice.MeasurementAreaSizeData[2] * n, (int)currentDevice.MeasurementAreaSizeData[2]);
+                            Array.Copy(inputBuffer, (k * IdInlineProcessing.CameraWidth) + (int)currentDevice.MeasurementAreaSizeData[0], IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex][roiIndex], (int)currentDevice.MeasurementAreaSizeData[2] * n, (int)currentDevice.MeasurementAreaSizeData[2]);
                             n++;
                         }
                     }
@@ -386,7 +386,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             return 20.797 * Math.Log(input) + 4.107;
         }
 
-        public static void CalculateSharpnessAndHazePercentages(int imageCount, IdtxDevice device)
+        public static void CalculateSharpnessAndHazePercentages(int imageIndex, IdtxDevice device)
         {
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiSharpnessPercentages);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiSharpnessData);
@@ -395,30 +395,30 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiHazePercentages);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiRawIdPercentages);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(device.AstmCorrectionPoints);
-            IdInlineProcessing.RoiSharpnessPercentages[imageCount] = new double[IdInlineProcessing.NumberOfIdRois];
-            Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+            IdInlineProcessing.RoiSharpnessPercentages[imageIndex] = new double[IdInlineProcessing.NumberOfIdRois];
+            Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
             {
                 // Calculate id percentages
-                IdInlineProcessing.RoiSharpnessPercentages[imageCount][roiCount] =
-                    CalculateSharpness(IdInlineProcessing.RoiSharpnessData[imageCount][roiCount],
-                        IdInlineProcessing.RoiSharpnessTareData[roiCount], device);
+                IdInlineProcessing.RoiSharpnessPercentages[imageIndex][roiIndex] =
+                    CalculateSharpness(IdInlineProcessing.RoiSharpnessData[imageIndex][roiIndex],
+                        IdInlineProcessing.RoiSharpnessTareData[roiIndex], device);
             });
 
             // Calculate hazeness
             var tempHazeValues = CalculateHaze(IdInlineProcessing.RoiEsfData, false, device);
 
-            IdInlineProcessing.RoiHazePercentages[imageCount] =
+            IdInlineProcessing.RoiHazePercentages[imageIndex] =
                 new double[IdInlineProcessing.NumberOfIdRois];
-            IdInlineProcessing.RoiRawIdPercentages[imageCount] =
+            IdInlineProcessing.RoiRawIdPercentages[imageIndex] =
                 new double[IdInlineProcessing.NumberOfIdRois];
 
             // Runs after CalculateHaze with tare = false, so tempHazeValues is non-null here; a
-            // tare call of CalculateHaze returns null and would fail at tempHazeValues[roiCount].
+            // tare call of CalculateHaze returns null and would fail at tempHazeValues[roiIndex].
             // RoiHazePercentages is only filled when AstmEnabled; otherwise its entries stay 0.
-            Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+            Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
             {
                 // Calculations for AIS (New WP)
-                IdInlineProcessing.RoiRawIdPercentages[imageCount][roiCount] = 100 - tempHazeValues[roiCount];
+                IdInlineProcessing.RoiRawIdPercentages[imageIndex][roiIndex] = 100 - tempHazeValues[roiIndex];
                 if (IdInlineConfiguration.AstmEnabled)
                 {
                     var lower = 0; // lowerBound
@@ -451,7 +451,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     lower = j - 1;
                     for (var i = 0; i < j; i++)
                     {
-                        values[i] = IdInlineProcessing.RoiRawIdPercentages[imageCount][roiCount] -
+                        values[i] = IdInlineProcessing.RoiRawIdPercentages[imageIndex][roiIndex] -
                                     device.AstmCorrectionPoints[i][1];
                         if (values[i] < 0)
                         {
@@ -485,48 +485,48 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                                       device.AstmCorrectionPoints[upper][1]);
                     var m = Math.Abs((device.AstmCorrectionPoints[lower][0] -
                                       device.AstmCorrectionPoints[upper][0]) / m0);
-                    var m1 = IdInlineProcessing.RoiRawIdPercentages[imageCount][roiCount] -
+                    var m1 = IdInlineProcessing.RoiRawIdPercentages[imageIndex][roiIndex] -
                              device.AstmCorrectionPoints[lower][1];
                     var m2 = m * m1 + device.AstmCorrectionPoints[lower][0];
 
-                    IdInlineProcessing.RoiHazePercentages[imageCount][roiCount] = m2;
+                    IdInlineProcessing.RoiHazePercentages[imageIndex][roiIndex] = m2;
                 }
             });
         }
 
-        public static void Calculate_Waviness(int imageCount, bool tare, IdtxDevice currentDevice)
+        public static void Calculate_Waviness(int imageIndex, bool tare, IdtxDevice currentDevice)
         {
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessMeasurmentData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTempData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiPosMaxData);
-            IdInlineProcessing.RoiWavinessMeasurmentData[imageCount] = new double[IdInlineProcessing.NumberOfIdRois];
+            IdInlineProcessing.RoiWavinessMeasurmentData[imageIndex] = new double[IdInlineProcessing.NumberOfIdRois];
             var stdDevResult = new double[IdInlineProcessing.NumberOfIdRois];
             if (tare)
             {
-                IdInlineProcessing.RoiWavinessTempData[imageCount] = new double[IdInlineProcessing.NumberOfIdRois][];
+                IdInlineProcessing.RoiWavinessTempData[imageIndex] = new double[IdInlineProcessing.NumberOfIdRois][];
                 // The tare run keeps a reference to the current RoiPosMaxData; the array allocated
                 // on the line above is discarded.
-                IdInlineProcessing.RoiWavinessTempData[imageCount] = IdInlineProcessing.RoiPosMaxData;
+                IdInlineProcessing.RoiWavinessTempData[imageIndex] = IdInlineProcessing.RoiPosMaxData;
                 return;
             }
 
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTareData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTareOffset);
-            Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
+            Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
             {
                 // Waviness is the absolute difference in the spread of edge positions between
                 // measurement and tare, minus a per-ROI offset. It is converted from pixels to
                 // micrometres: with 0.5 px, offset 0 and 40 px/mm this gives 12.5.
-                stdDevResult[roiCount] = Math.Abs(StdDev(IdInlineProcessing.RoiPosMaxData[roiCount])
-                    - StdDev(IdInlineProcessing.RoiWavinessTareData[roiCount]));
+                stdDevResult[roiIndex] = Math.Abs(StdDev(IdInlineProcessing.RoiPosMaxData[roiIndex])
+                    - StdDev(IdInlineProcessing.RoiWavinessTareData[roiIndex]));
 
-                IdInlineProcessing.RoiWavinessMeasurmentData[imageCount][roiCount] =
-                    (stdDevResult[roiCount] - IdInlineProcessing.RoiWavinessTareOffset[roiCount]) /
+                IdInlineProcessing.RoiWavinessMeasurmentData[imageIndex][roiIndex] =
+                    (stdDevResult[roiIndex] - IdInlineProcessing.RoiWavinessTareOffset[roiIndex]) /
                     currentDevice.PixelsPerMm * 1000;
             });
         }
 
-        public static void CalculateTransmissionPercentages(int imageCount, IdtxDevice currentDevice)
+        public static void CalculateTransmissionPercentages(int imageIndex, IdtxDevice currentDevice)
         {
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiTransmissionTareData);
             if (IdInlineProcessing.RoiTransmittancePercentages == null)
@@ -539,16 +539,16 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 throw new DeviceMeasureException(ErrorCodes.E23MeasurementDataMissing, $"CalculateTransmissionPercentages: {nameof(IdInlineProcessing.RoiTransmittanceMeasurementData)} is null", ExceptionCategory.Measurement);
             }
 
-            IdInlineProcessing.RoiTransmittancePercentages[imageCount] = new double[IdInlineProcessing.NumberOfTransRois];
-            Parallel.For(0, IdInlineProcessing.NumberOfTransRois, roiCount =>
+            IdInlineProcessing.RoiTransmittancePercentages[imageIndex] = new double[IdInlineProcessing.NumberOfTransRois];
+            Parallel.For(0, IdInlineProcessing.NumberOfTransRois, roiIndex =>
             {
                 // Dark-corrected mean divided by integration time, as a percentage of the tare.
                 // Example: mean 1100, dark 100, time "10", tare 50 gives 200. double.Parse uses
                 // the current culture and throws on bad text.
-                IdInlineProcessing.RoiTransmittancePercentages[imageCount][roiCount] =
-                    ((IdInlineProcessing.RoiTransmittanceMeasurementData[imageCount][roiCount].Average() -
+                IdInlineProcessing.RoiTransmittancePercentages[imageIndex][roiIndex] =
+                    ((IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex][roiIndex].Average() -
                       currentDevice.DarkValue) / double.Parse(IdInlineProcessing.CameraIntegrationTime)) /
-                    IdInlineProcessing.RoiTransmissionTareData[roiCount] * 100;
+                    IdInlineProcessing.RoiTransmissionTareData[roiIndex] * 100;
             });
         }
 
