@@ -220,12 +220,12 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             var sectionSize = (int)(currentDevice.PixelsPerMm * 0.25);
 
             // Extract areas
-            var haziness2 = new double[IdInlineProcessing.NumberOfIdRois][][];
-            var haziness = new double[IdInlineProcessing.NumberOfIdRois][][];
+            var leftSections = new double[IdInlineProcessing.NumberOfIdRois][][];
+            var rightSections = new double[IdInlineProcessing.NumberOfIdRois][][];
             for (var j = 0; j < IdInlineProcessing.NumberOfIdRois; j++)
             {
-                haziness2[j] = new double[IdInlineProcessing.RoiHeight][];
-                haziness[j] = new double[IdInlineProcessing.RoiHeight][];
+                leftSections[j] = new double[IdInlineProcessing.RoiHeight][];
+                rightSections[j] = new double[IdInlineProcessing.RoiHeight][];
                 var centralIndex = IdInlineProcessing.RoiWidth / 2;
                 // "left" lies at higher column indices than "right": both windows are offset from
                 // the center by 0.18 mm, and each is sectionSize (0.25 mm) wide. Example at 40
@@ -235,24 +235,24 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 var rightBoundIndex = centralIndex - (int)(currentDevice.PixelsPerMm * 0.18);
                 for (var i = 0; i < IdInlineProcessing.RoiHeight; i++)
                 {
-                    haziness2[j][i] = new double[sectionSize];
-                    haziness[j][i] = new double[sectionSize];
-                    var counter11 = 0;
-                    var counter22 = 0;
+                    leftSections[j][i] = new double[sectionSize];
+                    rightSections[j][i] = new double[sectionSize];
+                    var leftCount = 0;
+                    var rightCount = 0;
                     for (var k = 0; k < IdInlineProcessing.RoiWidth; k++)
                     {
                         // If a window runs past the ROI edge it gets fewer than sectionSize
                         // samples, and the rest of the array stays 0 and is counted in Average.
                         if (k > leftBoundIndex && k <= leftBoundIndex + sectionSize)
                         {
-                            haziness2[j][i][counter11] = tempData[j][i][k];
-                            counter11++;
+                            leftSections[j][i][leftCount] = tempData[j][i][k];
+                            leftCount++;
                         }
 
                         if (k < rightBoundIndex && k >= rightBoundIndex - sectionSize)
                         {
-                            haziness[j][i][counter22] = tempData[j][i][k];
-                            counter22++;
+                            rightSections[j][i][rightCount] = tempData[j][i][k];
+                            rightCount++;
                         }
                     }
                 }
@@ -270,7 +270,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     {
                         // Per row contrast (A - B)/(A + B) of the two windows, averaged over rows.
                         // Equal window means give 0; a zero sum gives NaN.
-                        IdInlineProcessing.RoiHazeTareData[j] += (haziness2[j][i].Average() - haziness[j][i].Average()) / (haziness2[j][i].Average() + haziness[j][i].Average());
+                        IdInlineProcessing.RoiHazeTareData[j] += (leftSections[j][i].Average() - rightSections[j][i].Average()) / (leftSections[j][i].Average() + rightSections[j][i].Average());
                     }
 
                     IdInlineProcessing.RoiHazeTareData[j] = IdInlineProcessing.RoiHazeTareData[j] / IdInlineProcessing.RoiHeight;
@@ -286,7 +286,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 // Tare-adjusted hazeness percentage calculation
                 for (var i = 0; i < IdInlineProcessing.RoiHeight; i++)
                 {
-                    hazePercentages[j] += (haziness2[j][i].Average() - haziness[j][i].Average()) / (haziness2[j][i].Average() + haziness[j][i].Average());
+                    hazePercentages[j] += (leftSections[j][i].Average() - rightSections[j][i].Average()) / (leftSections[j][i].Average() + rightSections[j][i].Average());
                 }
 
                 // Scales the mean contrast so that a value equal to the tare gives 100. A tare of
@@ -328,18 +328,18 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         private static void FindRangeOfIdData()
         {
             var lowerBoundFound = false;
-            for (var _i = 0; _i < _xValues.Length; _i++)
+            for (var i = 0; i < _xValues.Length; i++)
             {
-                if (_xValues[_i] > 5 && !lowerBoundFound)
+                if (_xValues[i] > 5 && !lowerBoundFound)
                 {
-                    _lowerBoundIndex = _i;
+                    _lowerBoundIndex = i;
                     lowerBoundFound = true;
                 }
-                if (_xValues[_i] > 10)
+                if (_xValues[i] > 10)
                 {
                     if (lowerBoundFound)
                     {
-                        _upperBoundIndex = _i - 1;
+                        _upperBoundIndex = i - 1;
                         break;
                     }
                 }
