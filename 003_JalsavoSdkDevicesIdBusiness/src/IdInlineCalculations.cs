@@ -556,7 +556,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         {
             // Population standard deviation (divides by n). An empty array gives NaN.
             var mean = values.Sum() / values.Length;
-            return Math.Sqrt(values.Cast<double>().Select(value => (value - mean) * (value - mean)).Sum() / values.Length);
+            return Math.Sqrt(values.Select(value => (value - mean) * (value - mean)).Sum() / values.Length);
         }
         #endregion methods
     }

@@ -268,11 +268,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     MeasurementAreaSizeData = new double[4]
                 };
 
-                IdtxDevice deviceData = device;
-
-                IdInlineProcessing.ImageCropOffsets = deviceData.ImageCropData;
-                _pixelsPerMm = deviceData.PixelsPerMm;
-                IdInlineProcessing.CameraIntegrationTime = deviceData.IntegrationTime.ToString();
+                IdInlineProcessing.ImageCropOffsets = device.ImageCropData;
+                _pixelsPerMm = device.PixelsPerMm;
+                IdInlineProcessing.CameraIntegrationTime = device.IntegrationTime.ToString();
                 IdInlineProcessing.TransRoiSize = (int)(4 * _pixelsPerMm) - IdInlineProcessing.TransRoiSizeMod;
                 IdInlineProcessing.RoiHeight = (int)(2 * _pixelsPerMm);
 

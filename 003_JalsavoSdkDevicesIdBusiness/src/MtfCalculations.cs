@@ -213,8 +213,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
             public string ToString()
             {
-                string ret = _realPart + " + " + _imaginaryPart + "i";
-                return ret;
+                return _realPart + " + " + _imaginaryPart + "i";
             }
 
             public Complex Plus(Complex b)
