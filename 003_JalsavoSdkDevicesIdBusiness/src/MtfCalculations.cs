@@ -10,32 +10,32 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
         static public double[,] Calculate_ESF(int[] inputData)
         {
-            double[,] esfArraym = new double[IdInlineProcessing.RoiHeight, IdInlineProcessing.RoiWidth];
+            double[,] esfArray = new double[IdInlineProcessing.RoiHeight, IdInlineProcessing.RoiWidth];
             for (int i = 0; i < IdInlineProcessing.RoiHeight; i++)
             {
                 for (int j = 0; j < IdInlineProcessing.RoiWidth; j++)
                 {
-                    esfArraym[i, j] = inputData[j + i * IdInlineProcessing.RoiWidth];
+                    esfArray[i, j] = inputData[j + i * IdInlineProcessing.RoiWidth];
                 }
             }
-            return esfArraym;
+            return esfArray;
         }
 
         public static double[] Calculate_MTF(int[] inputData)
         {
-            double[,] esfArraym = Calculate_ESF(inputData);
-            double[,] lsfArraym = new double[IdInlineProcessing.RoiHeight, IdInlineProcessing.RoiWidth];
+            double[,] esfArray = Calculate_ESF(inputData);
+            double[,] lsfArray = new double[IdInlineProcessing.RoiHeight, IdInlineProcessing.RoiWidth];
 
             for (int i = 0; i < IdInlineProcessing.RoiHeight; i++)
             {
                 for (int j = 0; j < IdInlineProcessing.RoiWidth - 1; j++)
                 {
-                    lsfArraym[i, j] = (esfArraym[i, (j + 1)]) - (esfArraym[i, j]);
+                    lsfArray[i, j] = (esfArray[i, (j + 1)]) - (esfArray[i, j]);
                 }
             }
 
             // Create a column vector from the LSF file by averaging the individual LSFs into a single average vector
-            _lsfVector = AverageVector(lsfArraym);
+            _lsfVector = AverageVector(lsfArray);
 
             _mtfVector = FftConversion(_lsfVector);
 
@@ -79,24 +79,24 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     }
 
                     int maxSamples = 6;
-                    double sum = 0;
+                    double sumBefore = 0;
                     for (int j = index - 20; j < index; j++)
                     {
-                        sum += lsfArray[i, j];
+                        sumBefore += lsfArray[i, j];
                     }
-                    sum = sum / maxSamples;
+                    sumBefore = sumBefore / maxSamples;
 
-                    double sum2 = 0;
+                    double sumAfter = 0;
                     for (int j = index; j < index + 20; j++)
                     {
-                        sum2 += lsfArray[i, j];
+                        sumAfter += lsfArray[i, j];
                     }
-                    sum2 = sum2 / maxSamples;
+                    sumAfter = sumAfter / maxSamples;
 
-                    double sumsum = index - ((sum - sum2) / (sum + sum2));
-                    if ((!double.IsInfinity(sumsum)) && (!double.IsNaN(sumsum)))
+                    double position = index - ((sumBefore - sumAfter) / (sumBefore + sumAfter));
+                    if ((!double.IsInfinity(position)) && (!double.IsNaN(position)))
                     {
-                        positionArray[i] = sumsum;
+                        positionArray[i] = position;
                     }
                     else
                     {
@@ -132,9 +132,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         {
             var length = vector.Length;
             Complex[] input = new Complex[length];
-            int numberOfFre = vector.Length / 2;
+            int numberOfFrequencies = vector.Length / 2;
             Complex[] output = new Complex[length];
-            double[] fftOutput = new double[numberOfFre];
+            double[] fftOutput = new double[numberOfFrequencies];
             double maxValue;
 
             for (var i = 0; i < length; i++)
@@ -144,13 +144,13 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
             output = Fft(input);
 
-            for (var i = 0; i < numberOfFre; i++)
+            for (var i = 0; i < numberOfFrequencies; i++)
             {
                 fftOutput[i] = output[i].Abs() / output[0].Abs();
             }
 
             maxValue = fftOutput[0];
-            for (var i = 0; i < numberOfFre; i++)
+            for (var i = 0; i < numberOfFrequencies; i++)
             {
                 fftOutput[i] = fftOutput[i] / maxValue;
             }
