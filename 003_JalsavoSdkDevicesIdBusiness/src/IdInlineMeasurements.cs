@@ -70,26 +70,26 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                 IdInlineConfiguration.ApplyConfigurationSettings(currentDevice);
 
-                for (int taring_images = 0; taring_images < numberOfImages; taring_images++)
+                for (int imageIndex = 0; imageIndex < numberOfImages; imageIndex++)
                 {
-                    var _rawImage = IdInlineCommunications.GetImageData();
+                    var rawImage = IdInlineCommunications.GetImageData();
 
-                    var _resultArray = IdInlineProcessing.Process_the_Image(_rawImage.Item1);
+                    var pixels = IdInlineProcessing.Process_the_Image(rawImage.Item1);
 
-                    IdInlineCalculations.GatherRoiData(_resultArray, taring_images, currentDevice);
+                    IdInlineCalculations.GatherRoiData(pixels, imageIndex, currentDevice);
 
-                    IdInlineCalculations.GatherTransmissionData(_resultArray, taring_images, currentDevice);
+                    IdInlineCalculations.GatherTransmissionData(pixels, imageIndex, currentDevice);
 
-                    IdInlineCalculations.Calculate_Waviness(taring_images, true, currentDevice);
+                    IdInlineCalculations.Calculate_Waviness(imageIndex, true, currentDevice);
 
-                    IdInlineProcessing.RoiTransmissionTempData[taring_images] = new int[IdInlineProcessing.NumberOfTransRois][];
+                    IdInlineProcessing.RoiTransmissionTempData[imageIndex] = new int[IdInlineProcessing.NumberOfTransRois][];
 
-                    for (int test_int = 0; test_int < IdInlineProcessing.NumberOfTransRois; test_int++)
+                    for (int transRoiIndex = 0; transRoiIndex < IdInlineProcessing.NumberOfTransRois; transRoiIndex++)
                     {
                         // This keeps this image's transmission rows, because
                         // GatherTransmissionData may write into the same slot again on later
                         // calls. Only NumberOfTransRois rows are kept.
-                        IdInlineProcessing.RoiTransmissionTempData[taring_images][test_int] = IdInlineProcessing.RoiTransmittanceMeasurementData[taring_images][test_int];
+                        IdInlineProcessing.RoiTransmissionTempData[imageIndex][transRoiIndex] = IdInlineProcessing.RoiTransmittanceMeasurementData[imageIndex][transRoiIndex];
                     }
                 }
 
@@ -124,15 +124,15 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                 IdInlineProcessing.RoiTransmissionTareData = new double[IdInlineProcessing.NumberOfTransRois];
 
-                for (int taring_images = 0; taring_images < numberOfImages; taring_images++)
+                for (int imageIndex = 0; imageIndex < numberOfImages; imageIndex++)
                 {
-                    for (int numberOfTransRois = 0; numberOfTransRois < IdInlineProcessing.NumberOfTransRois; numberOfTransRois++)
+                    for (int transRoiIndex = 0; transRoiIndex < IdInlineProcessing.NumberOfTransRois; transRoiIndex++)
                     {
                         try
                         {
                             // A missing or empty ROI array for an image is skipped silently. Its
                             // ROI still counts in the later division by numberOfImages.
-                            IdInlineProcessing.RoiTransmissionTareData[numberOfTransRois] += IdInlineProcessing.RoiTransmissionTempData[taring_images][numberOfTransRois].Average(); //Summing up all captured images.
+                            IdInlineProcessing.RoiTransmissionTareData[transRoiIndex] += IdInlineProcessing.RoiTransmissionTempData[imageIndex][transRoiIndex].Average(); //Summing up all captured images.
                         }
                         catch
                         {
@@ -140,42 +140,42 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     }
                 }
 
-                for (int numberOfTransRois = 0; numberOfTransRois < IdInlineProcessing.NumberOfTransRois; numberOfTransRois++)
+                for (int transRoiIndex = 0; transRoiIndex < IdInlineProcessing.NumberOfTransRois; transRoiIndex++)
                 {
                     // Turns the per-ROI sum into the mean over all images, subtracts the device
                     // dark value, and divides by the camera integration time parsed from its
                     // string form. For example, a sum of 3000 over 3 images with dark value 40 and
                     // integration time "10" gives (1000 - 40) / 10 = 96.
-                    IdInlineProcessing.RoiTransmissionTareData[numberOfTransRois] = (IdInlineProcessing.RoiTransmissionTareData[numberOfTransRois] / numberOfImages - currentDevice.DarkValue) / double.Parse(IdInlineProcessing.CameraIntegrationTime); //Averaging out the added values.
+                    IdInlineProcessing.RoiTransmissionTareData[transRoiIndex] = (IdInlineProcessing.RoiTransmissionTareData[transRoiIndex] / numberOfImages - currentDevice.DarkValue) / double.Parse(IdInlineProcessing.CameraIntegrationTime); //Averaging out the added values.
                 }
 
                 double[] tempWavinessTareOffset = new double[IdInlineProcessing.NumberOfIdRois];
                 IdInlineProcessing.RoiWavinessTareOffset = new double[IdInlineProcessing.NumberOfIdRois];
                 IdInlineProcessing.RoiWavinessTareData = new double[IdInlineProcessing.NumberOfIdRois][];
 
-                for (int taring_images = 0; taring_images < numberOfImages; taring_images++)
+                for (int imageIndex = 0; imageIndex < numberOfImages; imageIndex++)
                 {
                     for (int roiNumber = 0; roiNumber < IdInlineProcessing.NumberOfIdRois; roiNumber++)
                     {
-                        if (taring_images == 0)
+                        if (imageIndex == 0)
                         {
                             // The tare buffer is sized from the first image's waviness sample
                             // count. Later images are read with their own length, so they are
                             // expected to match it.
-                            IdInlineProcessing.RoiWavinessTareData[roiNumber] = new double[IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber].Length];
+                            IdInlineProcessing.RoiWavinessTareData[roiNumber] = new double[IdInlineProcessing.RoiWavinessTempData[imageIndex][roiNumber].Length];
                         }
 
-                        if (taring_images != 0)
+                        if (imageIndex != 0)
                         {
                             // The offset adds up how much the waviness standard deviation
                             // changes from each image to the one before it. Image 0 has no
                             // predecessor, so it adds nothing.
-                            tempWavinessTareOffset[roiNumber] += Math.Abs(IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber]) - IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[taring_images - 1][roiNumber]));
+                            tempWavinessTareOffset[roiNumber] += Math.Abs(IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[imageIndex][roiNumber]) - IdInlineCalculations.StdDev(IdInlineProcessing.RoiWavinessTempData[imageIndex - 1][roiNumber]));
                         }
 
-                        for (int j = 0; j < IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber].Length; j++)
+                        for (int j = 0; j < IdInlineProcessing.RoiWavinessTempData[imageIndex][roiNumber].Length; j++)
                         {
-                            IdInlineProcessing.RoiWavinessTareData[roiNumber][j] += IdInlineProcessing.RoiWavinessTempData[taring_images][roiNumber][j];
+                            IdInlineProcessing.RoiWavinessTareData[roiNumber][j] += IdInlineProcessing.RoiWavinessTempData[imageIndex][roiNumber][j];
                         }
                     }
                 }
@@ -228,7 +228,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             int vertRoiCounter = 0;
 
             double[] tempSharpnessPercentageArray = new double[IdInlineProcessing.NumberOfIdRois];
-            double[] haveRawIdPointArray = new double[IdInlineProcessing.NumberOfIdRois];
+            double[] tempClarityPointArray = new double[IdInlineProcessing.NumberOfIdRois];
             double[] tempTransmittanceArray = new double[IdInlineProcessing.NumberOfTransRois];
             double[] tempHazePointArray = new double[IdInlineProcessing.NumberOfIdRois];
             double[] tempWavinessPointArray = new double[IdInlineProcessing.NumberOfIdRois];
@@ -257,13 +257,13 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 if (align)
                     IdInlineProcessing.AlignInstrument(device);
 
-                var _rawImage = IdInlineCommunications.GetImageData();
+                var rawImage = IdInlineCommunications.GetImageData();
 
-                var _resultArray = IdInlineProcessing.Process_the_Image(_rawImage.Item1);
+                var pixels = IdInlineProcessing.Process_the_Image(rawImage.Item1);
 
-                IdInlineCalculations.GatherRoiData(_resultArray, 0, device);
+                IdInlineCalculations.GatherRoiData(pixels, 0, device);
 
-                IdInlineCalculations.GatherTransmissionData(_resultArray, 0, device);
+                IdInlineCalculations.GatherTransmissionData(pixels, 0, device);
 
                 IdInlineCalculations.CalculateSharpnessAndHazePercentages(0, device);
 
@@ -367,7 +367,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 tempAverages[_wavinessIndex] = Math.Round(tempAverages[_wavinessIndex], 1);
 
                 tempSharpnessPercentageArray = new double[IdInlineProcessing.NumberOfIdRois];
-                haveRawIdPointArray = new double[IdInlineProcessing.NumberOfIdRois];
+                tempClarityPointArray = new double[IdInlineProcessing.NumberOfIdRois];
                 tempTransmittanceArray = new double[IdInlineProcessing.NumberOfIdRois];
                 tempHazePointArray = new double[IdInlineProcessing.NumberOfIdRois];
                 tempWavinessPointArray = new double[IdInlineProcessing.NumberOfIdRois];
@@ -385,7 +385,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 // remaining slots stay 0.
                 for (int roiCounter = 0; roiCounter < 7; roiCounter++)
                 {
-                    haveRawIdPointArray[roiCounter] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter]);
+                    tempClarityPointArray[roiCounter] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter]);
                 }
 
 
@@ -477,7 +477,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     Type = MeasurementTypes.NumberWithUnit,
                     Data = new SingleMeasurementData
                     {
-                        Value = haveRawIdPointArray
+                        Value = tempClarityPointArray
                     }
                 });
 
