@@ -381,9 +381,8 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 tempWavinessPointArray = IdInlineProcessing.RoiWavinessMeasurmentData[0];
 
 
-                // Clarity per ROI is derived from sharpness for the first 7 ROIs only. Any
-                // remaining slots stay 0.
-                for (int roiCounter = 0; roiCounter < 7; roiCounter++)
+                // Clarity per ROI is derived from sharpness, one value per ID ROI.
+                for (int roiCounter = 0; roiCounter < IdInlineProcessing.NumberOfIdRois; roiCounter++)
                 {
                     tempClarityPointArray[roiCounter] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter]);
                 }

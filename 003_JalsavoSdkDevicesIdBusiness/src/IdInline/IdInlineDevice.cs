@@ -218,8 +218,8 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
                     }
                 }
 
-                // The 2000 here is passed straight to TakeMeasurement.
-                return await IdInlineMeasurements.TakeMeasurement(align, expose, includeAttachments, 2000, IdInlineCommunications.DeviceConfiguration!);
+                // The measurement delay here is passed straight to TakeMeasurement.
+                return await IdInlineMeasurements.TakeMeasurement(align, expose, includeAttachments, IdInlineConfiguration.MeasurementDelay, IdInlineCommunications.DeviceConfiguration!);
             case "tare":
                 await IdInlineMeasurements.Tare_Instrument_Async(10, IdInlineCommunications.DeviceConfiguration!);
                 break;
