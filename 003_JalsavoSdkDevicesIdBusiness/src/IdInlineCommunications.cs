@@ -189,9 +189,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     do
                     {
                         _cameraTrigger?.Execute();
-                        var imageBuffer = _activeCameraStream.WaitFor((UsTimeSpan)waitTime, out var retval);
+                        var imageBuffer = _activeCameraStream.WaitFor((UsTimeSpan)waitTime, out var waitStatus);
 
-                        if (retval == WaitStatus.Ok)
+                        if (waitStatus == WaitStatus.Ok)
                         {
                             System.Runtime.InteropServices.Marshal.Copy(imageBuffer.Planes[0].GetLinearAccess().BasePtr, IdInlineProcessing.RawImageBuffer, 0, IdInlineProcessing.CameraPixelCount * IdInlineProcessing.CameraBytesPerPixel);
                             break;

@@ -53,11 +53,11 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
         var paramList = parameters.ToList();
         // Keys match ignoring case, so "flipX" and "flipx" both count; when a key repeats, the
         // first entry wins.
-        var flipValRaw = paramList.FirstOrDefault(parameter => parameter.Key.Equals("flipx", StringComparison.InvariantCultureIgnoreCase))?.Value;
+        var flipXValRaw = paramList.FirstOrDefault(parameter => parameter.Key.Equals("flipx", StringComparison.InvariantCultureIgnoreCase))?.Value;
         var flipYValRaw = paramList.FirstOrDefault(parameter => parameter.Key.Equals("flipy", StringComparison.InvariantCultureIgnoreCase))?.Value;
         // Only a value whose text is "true" in any case turns flipping on; a missing, null or
         // other value leaves it off.
-        bool flipX = flipValRaw?.ToString()?.ToLowerInvariant() == "true";
+        bool flipX = flipXValRaw?.ToString()?.ToLowerInvariant() == "true";
         bool flipY = flipYValRaw?.ToString()?.ToLowerInvariant() == "true";
 
         // 2) open camera with configured flip settings
@@ -112,7 +112,7 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
         await Task.Delay(2000);
     }
 
-    public override Task<(byte[], string)> GetImage(string sourceKeyRaw, double? exposureTimeMilliseconds, double? quality = 1.0)
+    public override Task<(byte[], string)> GetImage(string sourceKey, double? exposureTimeMilliseconds, double? quality = 1.0)
     {
         // get the raw image data
         (byte[] Content, string MimeType) imageData = IdInlineCommunications.GetImageData();
@@ -120,11 +120,11 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
         // construct the bitmap image
         using (var bufferStream = new System.IO.MemoryStream())
         {
-            var image = new PngBitmapEncoder();
+            var encoder = new PngBitmapEncoder();
             // The raw frame is cropped and then re-encoded as PNG, so the returned bytes are PNG
             // data.
-            image.Frames.Add(BitmapFrame.Create(IdInlineProcessing.CreateBitmapImageWithCrop(imageData.Content)));
-            image.Save(bufferStream);
+            encoder.Frames.Add(BitmapFrame.Create(IdInlineProcessing.CreateBitmapImageWithCrop(imageData.Content)));
+            encoder.Save(bufferStream);
             imageData.Content = bufferStream.ToArray();
         }
 
@@ -155,9 +155,9 @@ public class IdInlineDevice(ILifecycle lifecycle) : ConnectedDevice
         // construct the bitmap image
         using (var bufferStream = new System.IO.MemoryStream())
         {
-            var image = new PngBitmapEncoder();
-            image.Frames.Add(BitmapFrame.Create(IdInlineProcessing.CreateBitmapImageWithCrop(imageData.Content)));
-            image.Save(bufferStream);
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(IdInlineProcessing.CreateBitmapImageWithCrop(imageData.Content)));
+            encoder.Save(bufferStream);
             imageData.Content = bufferStream.ToArray();
         }
 

@@ -21,11 +21,11 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock
     /// </summary>
     public class IdInlineMockDevice : ConnectedDevice
     {
-        private ILifecycle _configuration;
+        private ILifecycle _lifecycle;
 
         public IdInlineMockDevice(ILifecycle lifecycle)
         {
-            _configuration = lifecycle;
+            _lifecycle = lifecycle;
         }
 
         public override Task<bool> Connect(IEnumerable<DeviceOperationParameter> parameters)
@@ -297,7 +297,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock
             // A fresh real-device instance supplies the command list, so the mock offers exactly
             // what the hardware would. It carries this mock's class and serial number, with
             // SerialNumbers holding only that one serial.
-            return new IdInlineDevice(_configuration)
+            return new IdInlineDevice(_lifecycle)
             {
                 DeviceClass = DeviceClass,
                 SerialNumber = SerialNumber,
@@ -309,7 +309,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock
         {
             // Measurement triggers are taken from the real device in the same way, so the two
             // always match.
-            return new IdInlineDevice(_configuration)
+            return new IdInlineDevice(_lifecycle)
             {
                 DeviceClass = DeviceClass,
                 SerialNumber = SerialNumber,
@@ -321,7 +321,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business.Mock
         {
             // Calibration definitions are likewise borrowed from a real-device instance built with
             // this mock's identity.
-            return new IdInlineDevice(_configuration)
+            return new IdInlineDevice(_lifecycle)
             {
                 DeviceClass = DeviceClass,
                 SerialNumber = SerialNumber,
