@@ -275,19 +275,19 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 // averagesLock and the counters are changed with Interlocked. Column 2 of
                 // RoiLocations picks the orientation: 1 or 2 is horizontal, 3 or 4 is vertical,
                 // and any other value is left out of both averages.
-                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCounter =>
+                Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiIndex =>
                 {
-                    if (device.RoiLocations[roiCounter][2] == 1 || device.RoiLocations[roiCounter][2] == 2)
+                    if (device.RoiLocations[roiIndex][2] == 1 || device.RoiLocations[roiIndex][2] == 2)
                     {
 
                         try
                         {
                             lock (averagesLock)
                             {
-                                averagesHorizontal[_hazeIndex] += IdInlineProcessing.RoiHazePercentages[0][roiCounter];
-                                averagesHorizontal[_sharpnessIndex] += IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter];
-                                averagesHorizontal[_clarityIndex] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter]);
-                                averagesHorizontal[_wavinessIndex] += IdInlineProcessing.RoiWavinessMeasurmentData[0][roiCounter];
+                                averagesHorizontal[_hazeIndex] += IdInlineProcessing.RoiHazePercentages[0][roiIndex];
+                                averagesHorizontal[_sharpnessIndex] += IdInlineProcessing.RoiSharpnessPercentages[0][roiIndex];
+                                averagesHorizontal[_clarityIndex] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiIndex]);
+                                averagesHorizontal[_wavinessIndex] += IdInlineProcessing.RoiWavinessMeasurmentData[0][roiIndex];
                             }
                         }
                         catch (Exception e)
@@ -298,17 +298,17 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                         // counts in the divisor.
                         Interlocked.Increment(ref horzRoiCounter);
                     }
-                    else if (device.RoiLocations[roiCounter][2] == 3 || device.RoiLocations[roiCounter][2] == 4)
+                    else if (device.RoiLocations[roiIndex][2] == 3 || device.RoiLocations[roiIndex][2] == 4)
                     {
 
                         try
                         {
                             lock (averagesLock)
                             {
-                                averagesVertical[_hazeIndex] += IdInlineProcessing.RoiHazePercentages[0][roiCounter];
-                                averagesVertical[_sharpnessIndex] += IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter];
-                                averagesVertical[_clarityIndex] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter]);
-                                averagesVertical[_wavinessIndex] += IdInlineProcessing.RoiWavinessMeasurmentData[0][roiCounter];
+                                averagesVertical[_hazeIndex] += IdInlineProcessing.RoiHazePercentages[0][roiIndex];
+                                averagesVertical[_sharpnessIndex] += IdInlineProcessing.RoiSharpnessPercentages[0][roiIndex];
+                                averagesVertical[_clarityIndex] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiIndex]);
+                                averagesVertical[_wavinessIndex] += IdInlineProcessing.RoiWavinessMeasurmentData[0][roiIndex];
                             }
                         }
                         catch (Exception e)
@@ -382,9 +382,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
 
                 // Clarity per ROI is derived from sharpness, one value per ID ROI.
-                for (int roiCounter = 0; roiCounter < IdInlineProcessing.NumberOfIdRois; roiCounter++)
+                for (int roiIndex = 0; roiIndex < IdInlineProcessing.NumberOfIdRois; roiIndex++)
                 {
-                    tempClarityPointArray[roiCounter] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiCounter]);
+                    tempClarityPointArray[roiIndex] += IdInlineCalculations.Convert_Sharpness_To_Clarity(IdInlineProcessing.RoiSharpnessPercentages[0][roiIndex]);
                 }
 
 
