@@ -94,10 +94,10 @@ public static class GenericDictionaryConverters
         // DateTimeOffset, DateTime, TimeSpan and strings
         switch (value)
         {
-            case DateTimeOffset dto:
+            case DateTimeOffset dateTimeOffset:
                 // Dates are normalised to UTC and written in round-trip "o" format; TimeSpan uses
                 // the invariant "c" format.
-                return dto.ToUniversalTime().ToString("o");
+                return dateTimeOffset.ToUniversalTime().ToString("o");
             case DateTime dt:
                 return dt.ToUniversalTime().ToString("o");
             case TimeSpan ts:
@@ -220,7 +220,7 @@ public static class GenericDictionaryConverters
 
                     prop.SetValue(instance, typedList);
                 }
-                // Nested IMeasurementData (e.g., MeasurementComponentGenericDto)
+                // Nested IMeasurementData (e.g., SingleMeasurementDataGenericDto)
                 else if (typeof(IMeasurementData).IsAssignableFrom(propType))
                 {
                     var dictValue = value as Dictionary<string, object?>;
@@ -230,11 +230,11 @@ public static class GenericDictionaryConverters
 
                     // The concrete type is found by simple name in the assembly that defines
                     // MeasurementComponentGenericDto.
-                    var measurementComponentType = typeof(MeasurementComponentGenericDto).Assembly
+                    var measurementDataType = typeof(MeasurementComponentGenericDto).Assembly
                         .GetTypes()
                         .FirstOrDefault(dType => dType.Name == typeDiscriminator)!;
 
-                    var nestedObj = FromDictionary(dictValue, measurementComponentType);
+                    var nestedObj = FromDictionary(dictValue, measurementDataType);
                     prop.SetValue(instance, nestedObj);
                 }
                 else if (propType.IsEnum)
