@@ -14,7 +14,7 @@ public static class GenericDictionaryConverters
     /// <summary>
     /// Converts a MeasurementComponentGenericDto model to a Dictionary with string keys.
     /// </summary>
-    /// <param name="dto">The MeasurementComponentGenericDto ComponentGenericDto to be converted.</param>
+    /// <param name="dto">The MeasurementComponentGenericDto to be converted.</param>
     /// <returns>A Dictionary representing the MeasurementComponentGenericDto with string keys.</returns>
     public static Dictionary<string, object?>? ToDictionary(this MeasurementComponentGenericDto dto)
     {

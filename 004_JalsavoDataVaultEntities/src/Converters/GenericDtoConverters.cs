@@ -42,7 +42,7 @@ public static class GenericDtoConverters
     }
 
     /// <summary>
-    /// Converts a GenericVaultGenericDto to a VaultEntity.
+    /// Converts a VaultGenericDto to a VaultEntity.
     /// </summary>
     /// <param name="vaultDto">The VaultGenericDto to be converted.</param>
     /// <returns>A VaultEntity representation of the VaultGenericDto.</returns>
