@@ -12,14 +12,14 @@ public static class DateTimeHelper
     {
         // Example: 2024-03-05 14:07:09.250 gives 20240305140709250; the offset is ignored, so
         // local fields are encoded as they stand.
-        decimal datePart = ((decimal)dt.Year * 10000000000000m) +
-                           ((decimal)dt.Month * 100000000000m) +
-                           ((decimal)dt.Day * 1000000000m);
+        decimal datePart = (dt.Year * 10000000000000m) +
+                           (dt.Month * 100000000000m) +
+                           (dt.Day * 1000000000m);
 
-        decimal timePart = ((decimal)dt.Hour * 10000000m) +
-                           ((decimal)dt.Minute * 100000m) +
-                           ((decimal)dt.Second * 1000m) +
-                           (decimal)dt.Millisecond;
+        decimal timePart = (dt.Hour * 10000000m) +
+                           (dt.Minute * 100000m) +
+                           (dt.Second * 1000m) +
+                           dt.Millisecond;
 
         return datePart + timePart;
     }
@@ -30,16 +30,16 @@ public static class DateTimeHelper
     /// </summary>
     public static decimal ToNumericDate(this DateTimeOffset dt)
     {
-        return ((decimal)dt.Year * 10000000000000m) +
-               ((decimal)dt.Month * 100000000000m) +
-               ((decimal)dt.Day * 1000000000m);
+        return (dt.Year * 10000000000000m) +
+               (dt.Month * 100000000000m) +
+               (dt.Day * 1000000000m);
     }
 
     public static decimal ToNumericTime(this DateTimeOffset dt)
     {
-        return ((decimal)dt.Hour * 10000000m) +
-               ((decimal)dt.Minute * 100000m) +
-               ((decimal)dt.Second * 1000m) +
-               (decimal)dt.Millisecond;
+        return (dt.Hour * 10000000m) +
+               (dt.Minute * 100000m) +
+               (dt.Second * 1000m) +
+               dt.Millisecond;
     }
 }
