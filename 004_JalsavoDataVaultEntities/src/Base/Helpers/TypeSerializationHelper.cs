@@ -153,8 +153,7 @@ public static class TypeSerializationHelper
             return null;
         }
 
-        string typeName;
-        typeName = value.GetType().FullName ?? value.GetType().Name;
+        var typeName = value.GetType().FullName ?? value.GetType().Name;
 
         // Check both FullName and Name
         if (_customSerializers.TryGetValue(typeName, out var customSerializer))
