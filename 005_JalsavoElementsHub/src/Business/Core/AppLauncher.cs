@@ -51,7 +51,7 @@ public static class AppLauncher {
     }
 
     [Log]
-    public static void Launch(string[] c, ConfigurationManager configuration) {
+    public static void Launch(string[] args, ConfigurationManager configuration) {
         // Fixes culture to en-US so that number and date formatting, and any parsing that relies
         // on the current culture, does not depend on the machine's regional settings.
         CultureInfo.CurrentCulture = new CultureInfo("en-US");

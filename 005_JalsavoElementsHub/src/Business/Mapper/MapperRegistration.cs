@@ -349,15 +349,15 @@ public static class MapperRegistration
                 // A JSON null gives an empty array.
                 if (lst == null) return Array.Empty<PointInt>();
 
-                var c = new PointInt[lst.Length];
+                var points = new PointInt[lst.Length];
                 for (var i = 0; i < lst.Length; i++)
                 {
                     var pairString = lst[i];
                     var pair = pairString.Trim('"').Split(',');
-                    c[i] = new PointInt(Convert.ToInt32(pair[0]), Convert.ToInt32(pair[1]));
+                    points[i] = new PointInt(Convert.ToInt32(pair[0]), Convert.ToInt32(pair[1]));
                 }
                 
-                return c;
+                return points;
             });
         // EOC - System.Windows.Point
     }
