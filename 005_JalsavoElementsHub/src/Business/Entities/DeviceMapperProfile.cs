@@ -10,28 +10,28 @@ public class DeviceMapperProfile : Profile
     // the same name. A new DTO member needs a matching Device property or its own ForMember here.
     CreateMap<Jalsavo.Sdk.Devices.Business.Entities.Device, DeviceV1Dto>()
       .ForMember(
-        entity => entity.Identifier,
-        member => member.MapFrom(dto => dto.Identifier))
+        dto => dto.Identifier,
+        member => member.MapFrom(entity => entity.Identifier))
       .ForMember(
-        entity => entity.DeviceClass,
-        member => member.MapFrom(dto => dto.DeviceClass))
+        dto => dto.DeviceClass,
+        member => member.MapFrom(entity => entity.DeviceClass))
       .ForMember(
-        entity => entity.SerialNumber,
-        member => member.MapFrom(dto => dto.SerialNumber))
+        dto => dto.SerialNumber,
+        member => member.MapFrom(entity => entity.SerialNumber))
       .ForMember(
-        entity => entity.SerialNumbers,
-        member => member.MapFrom(dto => dto.SerialNumbers))
+        dto => dto.SerialNumbers,
+        member => member.MapFrom(entity => entity.SerialNumbers))
       .ForMember(
-        entity => entity.HardwareVersion,
-        member => member.MapFrom(dto => dto.HardwareVersion))
+        dto => dto.HardwareVersion,
+        member => member.MapFrom(entity => entity.HardwareVersion))
       .ForMember(
-        entity => entity.FirmwareVersion,
-        member => member.MapFrom(dto => dto.FirmwareVersion))
+        dto => dto.FirmwareVersion,
+        member => member.MapFrom(entity => entity.FirmwareVersion))
       .ForMember(
-        entity => entity.SoftwareVersion,
-        member => member.MapFrom(dto => dto.SoftwareVersion))
+        dto => dto.SoftwareVersion,
+        member => member.MapFrom(entity => entity.SoftwareVersion))
       .ForMember(
-        entity => entity.ComponentVersions,
-        member => member.MapFrom(dto => dto.ComponentVersions));
+        dto => dto.ComponentVersions,
+        member => member.MapFrom(entity => entity.ComponentVersions));
   }
 }

@@ -20,9 +20,9 @@ public class DeviceScanMapperProfile : Profile
             .ForMember(entity => entity.IpAddressFilter, member => member.MapFrom(dto => dto.IpAddressFilter));
 
         CreateMap<ScanFilter, ScanFilterV1Dto>()
-            .ForMember(entity => entity.DeviceClass, member => member.MapFrom(dto => dto.DeviceClass))
-            .ForMember(entity => entity.SerialNumberFilter, member => member.MapFrom(dto => dto.SerialNumberFilter))
-            .ForMember(entity => entity.IpAddressFilter, member => member.MapFrom(dto => dto.IpAddressFilter));
+            .ForMember(dto => dto.DeviceClass, member => member.MapFrom(entity => entity.DeviceClass))
+            .ForMember(dto => dto.SerialNumberFilter, member => member.MapFrom(entity => entity.SerialNumberFilter))
+            .ForMember(dto => dto.IpAddressFilter, member => member.MapFrom(entity => entity.IpAddressFilter));
 
         CreateMap<ActiveDeviceScan, ActiveDeviceScanV1Dto>()
             .ForMember(dto => dto.Identifier, member => member.MapFrom(entity => entity.Identifier))
