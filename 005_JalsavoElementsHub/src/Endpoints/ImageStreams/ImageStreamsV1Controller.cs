@@ -45,7 +45,7 @@ namespace Jalsavo.ElementsHub.Endpoints.ImageStreams
             {
                 // A missing body yields nulls for every setting, leaving the service to apply its
                 // own defaults.
-                var getResult = _streamingService.StartStream(
+                var imageStream = _streamingService.StartStream(
                     lowerDeviceId, 
                     sourceKey,
                     request?.ExposureTimeMilliseconds,
@@ -57,13 +57,13 @@ namespace Jalsavo.ElementsHub.Endpoints.ImageStreams
                 // returns here has just been started.
                 var response = new ImageStreamResponseV1Dto
                 {
-                    DeviceId = getResult.DeviceId,
-                    SourceKey = getResult.SourceKey,
-                    ExposureTimeMilliseconds = getResult.ExposureTimeMilliseconds,
-                    ScaleFactor = getResult.ScaleFactor,
-                    MimeType = getResult.MimeType,
-                    Quality = getResult.Quality,
-                    StartedAt = getResult.StartedAt,
+                    DeviceId = imageStream.DeviceId,
+                    SourceKey = imageStream.SourceKey,
+                    ExposureTimeMilliseconds = imageStream.ExposureTimeMilliseconds,
+                    ScaleFactor = imageStream.ScaleFactor,
+                    MimeType = imageStream.MimeType,
+                    Quality = imageStream.Quality,
+                    StartedAt = imageStream.StartedAt,
                     Status = "active"
                 };
                 
@@ -121,7 +121,7 @@ namespace Jalsavo.ElementsHub.Endpoints.ImageStreams
             {
                 // Null fields in the request are passed on as null; the request DTO describes them
                 // as keeping the stream's current values.
-                var getResult = _streamingService.ConfigureStream(
+                var imageStream = _streamingService.ConfigureStream(
                     lowerDeviceId,
                     sourceKey,
                     request.ExposureTimeMilliseconds,
@@ -131,13 +131,13 @@ namespace Jalsavo.ElementsHub.Endpoints.ImageStreams
 
                 var response = new ImageStreamResponseV1Dto
                 {
-                    DeviceId = getResult.DeviceId,
-                    SourceKey = getResult.SourceKey,
-                    ExposureTimeMilliseconds = getResult.ExposureTimeMilliseconds,
-                    ScaleFactor = getResult.ScaleFactor,
-                    MimeType = getResult.MimeType,
-                    Quality = getResult.Quality,
-                    StartedAt = getResult.StartedAt,
+                    DeviceId = imageStream.DeviceId,
+                    SourceKey = imageStream.SourceKey,
+                    ExposureTimeMilliseconds = imageStream.ExposureTimeMilliseconds,
+                    ScaleFactor = imageStream.ScaleFactor,
+                    MimeType = imageStream.MimeType,
+                    Quality = imageStream.Quality,
+                    StartedAt = imageStream.StartedAt,
                     Status = "active"
                 };
 
