@@ -39,20 +39,20 @@ namespace Jalsavo.ElementsHub.Endpoints.SystemCheck
         [Log]
         public async Task<IActionResult> GetSystemCheck()
         {
-            var checkResult = _systemCheckService.SpawnSystemCheckRun();
+            var checkRun = _systemCheckService.SpawnSystemCheckRun();
             // Checks are only registered on the run here; none executes until RunChecks is awaited
             // below.
-            _systemCheckService.AddCheck(checkResult, typeof(UsbControllerVersion3AvailableCheck),localizedName: "USB Controller Version 3");
+            _systemCheckService.AddCheck(checkRun, typeof(UsbControllerVersion3AvailableCheck),localizedName: "USB Controller Version 3");
             // The limit is passed as the string "8" in an options dictionary, so the check itself
             // parses it; the intro gives it as 8 GB of memory.
-            _systemCheckService.AddCheck(checkResult, typeof(MinimumMemoryCheck), new SystemCheckOptions { Options = { { "minimum", "8" } } }, "Minimum Memory");
+            _systemCheckService.AddCheck(checkRun, typeof(MinimumMemoryCheck), new SystemCheckOptions { Options = { { "minimum", "8" } } }, "Minimum Memory");
             // ErrorIsWarning lets a shortfall below the limit of "2" be reported as a warning
             // rather than an error.
-            _systemCheckService.AddCheck(checkResult, typeof(FreeMemoryCheck), new SystemCheckOptions { ErrorIsWarning = true, Options = { { "minimum", "2" } } }, "Free Memory");
-            await _systemCheckService.RunChecks(checkResult);
+            _systemCheckService.AddCheck(checkRun, typeof(FreeMemoryCheck), new SystemCheckOptions { ErrorIsWarning = true, Options = { { "minimum", "2" } } }, "Free Memory");
+            await _systemCheckService.RunChecks(checkRun);
             // The run is mapped to the V1 DTO so the route's response shape is set by the
             // versioned contract.
-            var result = _mapper.Map<SystemCheckRunDtoV1>(checkResult);
+            var result = _mapper.Map<SystemCheckRunDtoV1>(checkRun);
             return Ok(result);
         }
 
