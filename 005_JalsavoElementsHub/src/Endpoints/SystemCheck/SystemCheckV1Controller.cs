@@ -35,7 +35,7 @@ namespace Jalsavo.ElementsHub.Endpoints.SystemCheck
         /// </summary>
         /// <returns>Returns the information whether everything's are ok with the usb driver.</returns>
         /// <response code="200">Returns information about the system check result.</response>
-        [HttpGetAttribute("checks", Order = 1)]
+        [HttpGet("checks", Order = 1)]
         [Log]
         public async Task<IActionResult> GetSystemCheck()
         {
@@ -64,7 +64,7 @@ namespace Jalsavo.ElementsHub.Endpoints.SystemCheck
         /// <response code="404">If the device does not exist</response>
         /// <response code="424">If a device error applies</response>
         /// <response code="500">If an unhandled error occurs</response>
-        [HttpPostAttribute("errors/raise-exception", Order = 90)]
+        [HttpPost("errors/raise-exception", Order = 90)]
         [ProducesResponseType(typeof(ErrorInfo), 400)]
         [ProducesResponseType(typeof(ErrorInfo), 404)]
         [ProducesResponseType(typeof(ErrorInfo), 424)]
