@@ -62,7 +62,7 @@ namespace Jalsavo.ElementsHub.Endpoints.AppUpdate
         [Route("action")]
         [HttpPost]
         [ProducesResponseType(typeof(AppUpdateInfoDtoV1), 200, "application/json")]
-        public async Task<IActionResult> ApplyUpdate(AppUpdateActions action)
+        public async Task<IActionResult> ExecuteUpdateAction(AppUpdateActions action)
         {
             // Download and ApplyAndRestart both need a release found by an earlier check. Check
             // itself has no precondition.
