@@ -33,12 +33,10 @@ public static class ErrorResponseHelper
   {
     var errorInfo = CreateErrorFromException(exception);
 
-    var objectResult = new ObjectResult(errorInfo)
+    return new ObjectResult(errorInfo)
     {
       StatusCode = errorInfo.HttpStatusCode
     };
-
-    return objectResult;
   }
 
   private static ErrorInfo CreateErrorFromException(Exception exception)

@@ -45,9 +45,7 @@ namespace Jalsavo.ElementsHub.Endpoints.AvailableDevices
             // 404.
             var availableDevices = mDevicesService.GetAvailableDevices();
 
-            var response = mMapper.Map<IEnumerable<AvailableDeviceV1Dto>>(availableDevices);
-
-            return response;
+            return mMapper.Map<IEnumerable<AvailableDeviceV1Dto>>(availableDevices);
         }
 
         /// <summary>

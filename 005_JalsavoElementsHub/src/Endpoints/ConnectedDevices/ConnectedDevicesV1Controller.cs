@@ -41,9 +41,7 @@ public class ConnectedDevicesV1Controller : ControllerBase
     {
         // No not-found case exists here. An empty service result maps to an empty collection.
         List<ConnectedDevice> connectedDevices = _deviceService.GetConnectedDevices();
-        IEnumerable<ConnectedDeviceV1Dto> connectedDevicesDto =
-            _mapper.Map<IEnumerable<ConnectedDeviceV1Dto>>(connectedDevices);
-        return connectedDevicesDto;
+        return _mapper.Map<IEnumerable<ConnectedDeviceV1Dto>>(connectedDevices);
     }
 
     /// <summary>
@@ -126,9 +124,7 @@ public class ConnectedDevicesV1Controller : ControllerBase
 
         ConnectedDevice connectedDevice = await _deviceService.ConnectDevice(deviceIdLowerInv,
             parameters.ToList());
-        ConnectedDeviceV1Dto connectedDeviceDto = _mapper.Map<ConnectedDeviceV1Dto>(connectedDevice);
-
-        return connectedDeviceDto;
+        return _mapper.Map<ConnectedDeviceV1Dto>(connectedDevice);
     }
 
     /// <summary>
