@@ -162,9 +162,7 @@ public static class ExpressionHelper
         };
 
         var methodCall = Expression.Call(property, methodInfo, constant);
-        var lambda = Expression.Lambda<Func<TEntity, bool>>(methodCall, parameter);
-
-        return lambda;
+        return Expression.Lambda<Func<TEntity, bool>>(methodCall, parameter);
     }
     
     /// <summary>
