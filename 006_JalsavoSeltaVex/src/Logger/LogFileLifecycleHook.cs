@@ -8,9 +8,9 @@ public class LogFileLifecycleHook : FileLifecycleHooks
     public override Stream OnFileOpened(Stream underlyingStream,
         Encoding encoding)
     {
-        var appModified = !string.IsNullOrEmpty(RLog.LogFilename);
+        var reopened = !string.IsNullOrEmpty(RLog.LogFilename);
         RLog.LogFilename = (underlyingStream as FileStream)?.Name;
-        if (appModified) RLog.Info("Log filename: " + RLog.LogFilename);
+        if (reopened) RLog.Info("Log filename: " + RLog.LogFilename);
 
         return base.OnFileOpened(underlyingStream, encoding);
     }
