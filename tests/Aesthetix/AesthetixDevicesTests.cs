@@ -22,7 +22,7 @@ public sealed class AesthetixDevicesTests : SdkServices
     /// </summary>
     private static string ShippedMockFile([CallerFilePath] string sourceFile = "") =>
         Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile)!, "..", "..",
-            "001_JalsavoSdkDevicesAesthetixBusine", "data", MockFileName));
+            "Jalsavo.Sdk.Devices.Aesthetix.Business", "data", MockFileName));
 
     private async Task<ConnectedDevice> ScanAndConnectMock(bool withMockFile)
     {

@@ -118,5 +118,5 @@ public static class DeviceSteps
     /// </summary>
     private static string FindMockFile([CallerFilePath] string sourceFile = "") =>
         Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile)!, "..", "..",
-            "001_JalsavoSdkDevicesAesthetixBusine", "data", "aesthetix-mock.rae"));
+            "Jalsavo.Sdk.Devices.Aesthetix.Business", "data", "aesthetix-mock.rae"));
 }
