@@ -20,7 +20,7 @@
 //
 // The program run is the built Jalsavo.ElementsHub.dll of 005 (bin/<Debug|Release>/net10.0, built by the tests
 // project's reference to 005), started with `dotnet <dll> --urls http://127.0.0.1:<port> --UseMockDevices true`
-// in 005's project folder, which is the content root `dotnet run --project 005_JalsavoElementsHub` uses
+// in 005's project folder, which is the content root `dotnet run --project Jalsavo.ElementsHub` uses
 // (appsettings.json, wwwroot).
 using System.Diagnostics;
 using System.Net;
@@ -36,7 +36,7 @@ namespace Jalsavo.ElementsHub.Tests.ElementsHub;
 /// </summary>
 public class ServiceFixture : IAsyncLifetime
 {
-    private const string ProjectFolder = "005_JalsavoElementsHub";
+    private const string ProjectFolder = "Jalsavo.ElementsHub";
     private const string ProgramFile = "Jalsavo.ElementsHub.dll";
 
     private readonly StringBuilder _output = new();
